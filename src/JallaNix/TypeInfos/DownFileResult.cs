@@ -1,0 +1,16 @@
+using JallaNix.Common;
+using System.Collections.Generic;
+
+namespace JallaNix.TypeInfos
+{
+    /// <summary>
+    /// Wraps a list of DownFileInfo with an error code and a message.
+    /// </summary>
+    public class DownFileResult
+    {
+        public ErrorCode ErrCode { get; set; } = ErrorCode.OK;
+        public string ErrMsg { get; set; } = "";
+        public string Msg { get; set; } = "";
+        public List<DownFileInfo> List = new List<DownFileInfo>();
+    }
+}
