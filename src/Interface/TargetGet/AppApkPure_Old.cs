@@ -34,6 +34,7 @@ namespace Interface.TargetGet
         
         public int IsAbroadSite { get; set; } = 0;
         public int ResType { get; set; } = 0;
+        public bool UseTran { get; set; } = false;
         /// <summary>
         /// 获取资源列表
         /// <param name="keyword">资源的关键字</param>

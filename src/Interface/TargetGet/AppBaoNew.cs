@@ -29,6 +29,7 @@ namespace Interface.TargetGet
 
         public int IsAbroadSite { get; set; } = 0;
         public int ResType { get; set; } = 0;
+        public bool UseTran { get; set; } = false;
 
         private string GetUnicode(string text)
         {

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using JallaNix.CommonServices;
 using HtmlAgilityPack;
-using Interface.Plugin;
 using ryCommon;
 using RyWeb;
 using DotNet4.Utilities;
 using System.Net;
-using JallaNix.Interface.Plugin.Scheme;
 using System.Web;
 
 namespace Interface.TargetGet

@@ -6,7 +6,6 @@ using RyWeb;
 using ryCommon;
 using System;
 using System.Collections.Generic;
-using JallaNix.API.Config;
 using JallaNix;
 using JallaNix.API;
 
@@ -28,6 +27,7 @@ namespace Interface.TargetGet
         private QuickWeb web = new QuickWeb();
         public int IsAbroadSite { get; set; } = 0;
         public int ResType { get; set; } = 0;
+        public bool UseTran { get; set; } = false;
 
         private string code = "";
         private DateTime last_getcode = DateTime.MinValue;

@@ -53,11 +53,11 @@ namespace Interface.TargetGet
         public static ITargetGet GetTargetGet(string appstore)
         {
             ITargetGet tp = null;
-            // An empty id falls back to AppBao. Ids not listed here are looked up by reflection,
+            // An empty id falls back to AppBaoNew. Ids not listed here are looked up by reflection,
             // and null is returned if none matches.
             if (appstore.Length == 0 || appstore == "appbao")
             {
-                tp = new AppBao();//应用宝
+                tp = new AppBaoNew();//应用宝
             }
             else if (appstore == "9u")
             {

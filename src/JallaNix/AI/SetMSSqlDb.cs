@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using ryNet;
 using ryc;
 using ryCommon;
 using ryCommonDb;

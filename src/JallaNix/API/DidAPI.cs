@@ -21,7 +21,19 @@ namespace JallaNix.API
             gJiShu = 6,
             gDownBank = 7,
             gDownWn = 8,
-            gAiDown = 9
+            gAiDown = 9,
+            /// <summary>
+            /// 同gDownXia（HtRes中按域名pelnedex.com使用的名称）
+            /// </summary>
+            gPelneDex = gDownXia,
+            /// <summary>
+            /// 同gDownBank（HtRes中按域名miledex.cn/fenlebex.com使用的名称）
+            /// </summary>
+            gMileDex = gDownBank,
+            /// <summary>
+            /// HtRes中单独判断的站点，没有对应的网站地址
+            /// </summary>
+            fgTaoGo = 10
         }
         /// <summary>
         /// 缺省API Url地址

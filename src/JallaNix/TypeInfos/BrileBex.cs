@@ -1,4 +1,5 @@
 using JallaNix.Common;
+using ryCommon;
 
 namespace JallaNix.TypeInfos
 {

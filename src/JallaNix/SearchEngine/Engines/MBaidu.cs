@@ -2,6 +2,7 @@ using JallaNix.API;
 using JallaNix.Common;
 using JallaNix.SearchEngine.Types;
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 using ryCommon;
 using RyWeb;
 using System;

@@ -1,6 +1,7 @@
 using JallaNix.Common;
 using JallaNix.SearchEngine.Types;
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 using ryCommon;
 using RyWeb;
 using System;
