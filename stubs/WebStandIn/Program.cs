@@ -216,16 +216,7 @@ namespace WebStandIn
             }
             request.Body = Encoding.UTF8.GetString(body);
 
-            IHostHandler handler = handlers.FirstOrDefault(h => h.Serves(request.Host, port));
-            Response response;
-            try
-            {
-                response = handler?.Handle(request) ?? Response.NotFound();
-            }
-            catch (Exception ex)
-            {
-                response = Response.Text(ex.ToString(), "text/plain", 500);
-            }
+            Response response = Dispatch(request);
             var sb = new StringBuilder();
             sb.Append("HTTP/1.1 " + response.Status + " " + Reason(response.Status) + "\r\n");
             sb.Append("Content-Type: " + response.ContentType + "\r\n");
@@ -238,6 +229,22 @@ namespace WebStandIn
             WriteAscii(stream, sb.ToString());
             if (request.Method != "HEAD") stream.Write(response.Body, 0, response.Body.Length);
             stream.Flush();
+        }
+
+        /// <summary>
+        /// The answer of the handler that serves the request's host; 404 when none does.
+        /// </summary>
+        public static Response Dispatch(Request request)
+        {
+            IHostHandler handler = handlers.FirstOrDefault(h => h.Serves(request.Host, request.Port));
+            try
+            {
+                return handler?.Handle(request) ?? Response.NotFound();
+            }
+            catch (Exception ex)
+            {
+                return Response.Text(ex.ToString(), "text/plain", 500);
+            }
         }
 
         private static string Reason(int status)

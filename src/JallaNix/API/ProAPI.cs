@@ -123,7 +123,7 @@ namespace JallaNix.API
 		}
 		public static HttpResult Post(int Did,string Url,string PostData)
 		{
-			return Static_Config.web.Post(DidAPI.GetSiteApi(Did),Url,PostData);
+			return Static_Config.web.Post(Static_Config.web.ConvertUrl(Url, DidAPI.GetSiteApi(Did)), PostData);
 		}
 	}
 }
