@@ -18,7 +18,7 @@ if [ "${1:-}" != --inside ]; then
     fi
     dotnet build "$root/stubs/WebStandIn/WebStandIn.csproj" -nologo -v q
     dotnet build "$root/tests/JallaNix.Tests.csproj" -nologo -v q
-    exec "$root/stubs/WebStandIn/sandbox.sh" "$0" --inside
+    exec "$root/stubs/WebStandIn/sandbox.sh" "$0" --inside "$@"
 fi
 
 # Inside the namespace: MariaDB with its own data folder on 127.0.0.1:3306.
