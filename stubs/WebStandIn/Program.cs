@@ -98,7 +98,7 @@ namespace WebStandIn
         /// </summary>
         bool Serves(string host, int port);
         /// <summary>
-        /// The answer; null for 404.
+        /// The answer; null when this handler has nothing at that path (the next one is asked, else 404).
         /// </summary>
         Response Handle(Request request);
     }
@@ -232,14 +232,13 @@ namespace WebStandIn
         }
 
         /// <summary>
-        /// The answer of the handler that serves the request's host; 404 when none does.
+        /// The first answer of the handlers that serve the request's host; 404 when none answers.
         /// </summary>
         public static Response Dispatch(Request request)
         {
-            IHostHandler handler = handlers.FirstOrDefault(h => h.Serves(request.Host, request.Port));
             try
             {
-                return handler?.Handle(request) ?? Response.NotFound();
+                return handlers.Where(h => h.Serves(request.Host, request.Port)).Select(h => h.Handle(request)).FirstOrDefault(r => r != null) ?? Response.NotFound();
             }
             catch (Exception ex)
             {

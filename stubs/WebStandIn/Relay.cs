@@ -11,7 +11,7 @@ namespace WebStandIn
     {
         public bool Serves(string host, int port)
         {
-            return host == "config.example" && port == 1881 || host == "relay.example";
+            return host == "config.example" || host == "relay.example";
         }
 
         public Response Handle(Request request)
