@@ -326,7 +326,7 @@ namespace JallaNix.SearchEngine.Engines
                     var pageUrl = JallaNix.Common.Html.GetAttr(nd, "//div[starts-with(@class,'f13')]//a | //a[starts-with(@class,'siteLink_')]", "");
                     // A non-empty mu attribute on the result node replaces the displayed site
                     // text.
-                    var pageUrlEx = nd.DocumentNode.GetAttributeValue("mu", "");
+                    var pageUrlEx = ls[i].GetAttributeValue("mu", "");
                     if(pageUrlEx.Length>0)
                     {
                         pageUrl = pageUrlEx;

@@ -1,0 +1,68 @@
+using ryCommon;
+using Xunit;
+
+namespace JallaNix.Tests
+{
+    /// <summary>
+    /// Reading server replies with Json and Json_KY.
+    /// </summary>
+    public class JsonTests
+    {
+        [Fact]
+        public void JsonReadsAReply()
+        {
+            var js = new Json("\uFEFF{\"name\":\"App\",\"count\":5,\"ok\":\"True\",\"info\":{\"a\":1},\"list\":[1,2]}");
+            Assert.Equal("App", js.GetJsonValue("name"));
+            Assert.Equal(5, js.GetJsonValue("count", 0));
+            Assert.True(js.GetJsonValue("ok", false));
+            Assert.Equal(1, (int)js.GetJsonValue("info", new Newtonsoft.Json.Linq.JObject())["a"]);
+            Assert.Equal(2, js.GetJsonValue("list", new Newtonsoft.Json.Linq.JArray()).Count);
+            Assert.Equal("d", js.GetJsonValue("missing", "d"));
+        }
+
+        [Fact]
+        public void LooseAndEmptyReplies()
+        {
+            // Script expressions in a loose reply are rewritten before the second parse.
+            var js = new Json("{name:'App', t:+new Date, hide:!true, descUrl: location.protocol + '//a.example/' + id, counterApi:'c', n:2}");
+            Assert.Equal("App", js.GetJsonValue("name"));
+            Assert.False(js.GetJsonValue("hide", true));
+            Assert.Equal("", js.GetJsonValue("t", "x"));
+            Assert.Equal("", js.GetJsonValue("descUrl", "x"));
+            Assert.Equal(2, js.GetJsonValue("n", 0));
+            foreach (var text in new[] { "", "not json", "[1,2]" })
+            {
+                Assert.Equal("d", new Json(text).GetJsonValue("name", "d"));
+            }
+            var ky = new Json_KY("");
+            Assert.False(ky.IsJson);
+            Assert.Equal(-1000, ky.Code);
+            Assert.False(ky.IsOK);
+            Assert.Equal(7, ky.GetData("id", 7));
+        }
+
+        [Fact]
+        public void JsonKYReadsCodeMsgAndData()
+        {
+            var ky = new Json_KY("{\"code\":200,\"msg\":\"ok\",\"data\":{\"id\":5,\"title\":\"App\"}}");
+            Assert.True(ky.IsJson);
+            Assert.True(ky.IsOK);
+            Assert.Equal("ok", ky.Msg);
+            Assert.Equal(5, ky.GetData("id", 0));
+            Assert.Equal("App", ky.GetData("title"));
+            Assert.Equal("x", ky.GetData("none", "x"));
+
+            // "datas" wins over "data"; a list is read with GetDataList; code 1 also counts as OK.
+            ky = new Json_KY("{code:1, data:{id:1}, datas:[{id:2},{id:3}]}");
+            Assert.True(ky.IsOK);
+            Assert.Equal(2, ky.GetDataList().Count);
+            Assert.Equal(0, ky.GetData("id", 0));
+
+            ky = new Json_KY("{\"code\":\"404\",\"msg\":\"none\"}");
+            Assert.False(ky.IsOK);
+            Assert.Equal(404, ky.Code);
+            Assert.Empty(ky.GetDataList());
+            Assert.False(new Json_KY("<html>error</html>").IsJson);
+        }
+    }
+}
