@@ -14,8 +14,8 @@ create table autoupdate_task (
 create table dids_badwords (
   id int auto_increment primary key,
   did int not null default -1,
-  word text not null,
-  WhiteList text not null,
+  word text not null default '',
+  WhiteList text not null default '',
   WordRange int not null default 0,
   IsEngWord int not null default 0,
   Enabled int not null default 1,

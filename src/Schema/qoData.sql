@@ -13,7 +13,7 @@ create table sections (
   project_id varchar(100) not null default '',
   project_name varchar(200) not null default '',
   section_name varchar(500) not null default '',
-  section_text text not null,
+  section_text text not null default '',
   site_name varchar(200) not null default '',
   from_name varchar(500) not null default '',
   from_url varchar(1000) not null default '',

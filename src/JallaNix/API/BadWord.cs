@@ -129,12 +129,12 @@ namespace JallaNix.API
                         // One row can hold several banned words, one per line. CR characters are
                         // removed first so both CRLF and LF line endings split cleanly.
                         string[] bad_words = word.Replace("\r", "").Split(new char[] { '\n' });
-                        JArray match_ret = new JArray();
                         for (int j = 0; j < bad_words.Length; j++)
                         {
                             string bad_word = bad_words[j];
                             if (bad_word.Length == 0)
                                 continue;
+                            JArray match_ret = new JArray();
                             // The flag is reset for each word, so once the word loop ends it
                             // reflects only the last word examined.
                             b_findbad = false;
