@@ -93,6 +93,7 @@ namespace JallaNix.Tests
                 Assert.Equal(7, second.List.Count);
                 Assert.Empty(Links(second).Intersect(Links(first)));
                 Assert.True(second.IsEndPage);
+                Assert.Equal(403, baidu.GetWord(0, "批量查询").ResultCode);
             }
         }
     }

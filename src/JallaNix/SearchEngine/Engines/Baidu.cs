@@ -195,8 +195,7 @@ namespace JallaNix.SearchEngine.Engines
             return rs;
         }
         /// <summary>
-        /// This follows the same retry rules as GetByJson, except NoRetry is ignored here, so up to
-        /// three retries always happen.
+        /// This follows the same retry rules as GetByJson.
         /// </summary>
         public SearchResult Get(Uri Url)
         {
@@ -211,7 +210,7 @@ namespace JallaNix.SearchEngine.Engines
             {
                 if (Try > 0)
                 {
-                    if (Try <= 3)
+                    if (Try <= 3 && !NoRetry)
                     {
                         OnLogChange?.Invoke(this, $"({UrlString}){RetryTime.ToString()}分钟后进行第{Try.ToString()}次重试.");
                         this.Wait(60 * 1000 * RetryTime);
@@ -232,7 +231,7 @@ namespace JallaNix.SearchEngine.Engines
                 }
                 web.Referer = "https://www.baidu.com";
                 DotNet4.Utilities.HttpResult hr = web.Get(UrlString, Cookie);
-                if (hr.StatusCode == HttpStatusCode.Found)
+                if (hr.StatusCode == HttpStatusCode.Found && !NoRetry)
                 {
                     OnLogChange?.Invoke(this, $"({UrlString}){hr.StatusDescription}");
                     OnStateChange?.Invoke(this, $"({UrlString}){hr.StatusDescription}=>正在等待重试...");
