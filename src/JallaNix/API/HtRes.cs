@@ -1664,7 +1664,7 @@ namespace JallaNix.API
                 try
                 {
                     string postInfo = "";
-                    if (Search_text.Length > 0)
+                    if (Search_text.Length > 0 || SearchMode == 4)
                     {
 
                         if (SearchMode == 0)
