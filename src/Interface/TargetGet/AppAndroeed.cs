@@ -384,9 +384,9 @@ namespace Interface.TargetGet
                         t.ResVer = getv("Version", ref xurl_value);
 
                         t.NewFeature = hd.DocumentNode.GetAttr("//div[@class='whats_new whats_new_div']/h3/following-sibling::p", "", "").Trim();
-                        // This overwrites the ModInfo read earlier with the paragraph after the
-                        // mod heading. It gives "" when no such paragraph exists.
-                        t.ModInfo = hd.DocumentNode.GetAttr("//div[@class='mod_info']/h3/following-sibling::p", "", "").Trim();
+                        // This overwrites the ModInfo read earlier with the paragraph under the
+                        // mod heading (removed above). It gives "" when no such paragraph exists.
+                        t.ModInfo = hd.DocumentNode.GetAttr("//div[@class='mod_info']/p", "", "").Trim();
                         t.authorName = getv("Publisher", ref xurl_value);
                         t.IconUrl = hd.DocumentNode.GetAttr("//div[@class='ico']//img", "src", "").Trim();
                         t.PrivacyAgreement = "";

@@ -87,9 +87,9 @@ namespace Interface.TargetGet
                         var xxx = url.Split('/');
                         if (xxx.Length > 1)
                         {
-                            // Only the last path segment is kept here. This value becomes the
-                            // appid that GetResByPkgName joins after the site root.
-                            v.appId = xxx[xxx.Length - 1];
+                            // The last two path segments are kept here, as GetAppId does. This
+                            // value becomes the appid that GetResByPkgName joins after the site root.
+                            v.appId = GetAppId(url);
                         }
 
                         v.SiteOk = true;
