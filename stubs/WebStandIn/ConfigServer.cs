@@ -3,8 +3,6 @@
 // writes dconfig.db ("#D001#" + AES("#001#" + json) + "#DD00#"; the json is catalogue.json's cms.config),
 // and Dy.aspx, whose api=GetServerTime answers "time=" and the server's Unix time.
 using System;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace WebStandIn
 {
@@ -19,7 +17,7 @@ namespace WebStandIn
         {
             if (request.Path == "/OnlineUpgrade/dconfig.txt")
             {
-                return Response.Text("#D001#" + Encode("#001#" + Catalogue.Data["cms"]["config"], "YOUR_CONFIG_KEY") + "#DD00#", "text/plain; charset=utf-8");
+                return Response.Text("#D001#" + rySafe.AES.Encode("#001#" + Catalogue.Data["cms"]["config"], "YOUR_CONFIG_KEY") + "#DD00#", "text/plain; charset=utf-8");
             }
             if (request.Path == "/Dy.aspx")
             {
@@ -28,20 +26,6 @@ namespace WebStandIn
                 return Response.Text("error=未知的api:" + api, "text/plain; charset=utf-8");
             }
             return null;
-        }
-
-        /// <summary>
-        /// rySafe.AES.Encode: AES-CBC with the SHA-256 of the password as key and its MD5 as IV, Base64 out.
-        /// </summary>
-        static string Encode(string text, string password)
-        {
-            using (Aes aes = Aes.Create())
-            {
-                aes.Key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(password));
-                aes.IV = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password));
-                byte[] data = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
-            }
         }
     }
 }
