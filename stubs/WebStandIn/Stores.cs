@@ -7,11 +7,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json.Linq;
+using ryCommon;
 using static WebStandIn.Apps;
 
 namespace WebStandIn
@@ -51,7 +51,7 @@ namespace WebStandIn
         /// <summary>
         /// The update day as Unix seconds.
         /// </summary>
-        public static long Time(JObject a) => (long)(DateTime.Parse(S(a, "updated"), CultureInfo.InvariantCulture).ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+        public static long Time(JObject a) => DateTime.Parse(S(a, "updated"), CultureInfo.InvariantCulture).ToInt64();
         public static string H(JObject a, string field) => HttpUtility.HtmlEncode(S(a, field));
         /// <summary>
         /// The mod sites' title: the name with a [MOD] tag when the app has mod features.
@@ -59,7 +59,6 @@ namespace WebStandIn
         public static string ModTitle(JObject a, string gap) => S(a, "name") + (S(a, "modInfo").Length > 0 ? gap + "[MOD]" : "");
         public static Response Page(string body, string bodyAttr = "") => Response.Text("<!DOCTYPE html><html><head><meta charset=\"utf-8\"></head><body" + bodyAttr + ">" + body + "</body></html>");
         public static Response Page(IEnumerable<JObject> apps, Func<JObject, string> item, string open, string close) => Page(open + string.Concat(apps.Select(item)) + close);
-        public static string Md5(string text) => string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
     }
 
     /// <summary>
@@ -276,7 +275,7 @@ namespace WebStandIn
             for (int i = 3; i + 1 < seg.Length; i += 2) args[seg[i]] = HttpUtility.UrlDecode(seg[i + 1]);
             var signed = new SortedDictionary<string, string>(args, StringComparer.Ordinal);
             foreach (string h in signedHeaders.Where(h => r.Headers[h] != null)) signed[h] = r.Headers[h];
-            if (Md5(string.Join("&", signed.Select(p => p.Key + "=" + p.Value)) + "YOUR_SIGN_SALT") != r.Headers["sign"])
+            if (rySafe.MD5Sha1.GetMD5(string.Join("&", signed.Select(p => p.Key + "=" + p.Value)) + "YOUR_SIGN_SALT") != r.Headers["sign"])
             {
                 return Response.Json(new JObject { { "public_response", new JObject { { "code", 40001 }, { "msg", "签名错误" } } } });
             }

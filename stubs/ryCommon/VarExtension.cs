@@ -254,21 +254,6 @@ namespace ryCommon
             return Math.Round(d, 2).ToString(CultureInfo.InvariantCulture) + units[u];
         }
 
-        public static string GetFileSizeStr(this double size)
-        {
-            return ((long)size).GetFileSizeStr();
-        }
-
-        public static string GetFileSizeStr(this int size)
-        {
-            return ((long)size).GetFileSizeStr();
-        }
-
-        public static string GetFileSizeStr(this decimal size)
-        {
-            return ((long)size).GetFileSizeStr();
-        }
-
         /// <summary>
         /// Loads a picture from a URL; null when it cannot be had.
         /// </summary>

@@ -17,12 +17,12 @@ namespace ryCommonDb
         /// <summary>
         /// Fields to write, in the order they were added; each is also a parameter.
         /// </summary>
-        public List<KeyValuePair<string, object>> Fields { get; } = new List<KeyValuePair<string, object>>();
+        internal List<KeyValuePair<string, object>> Fields { get; } = new List<KeyValuePair<string, object>>();
 
         /// <summary>
         /// Parameters only read by the SQL text, not written.
         /// </summary>
-        public List<KeyValuePair<string, object>> Parameters { get; } = new List<KeyValuePair<string, object>>();
+        internal List<KeyValuePair<string, object>> Parameters { get; } = new List<KeyValuePair<string, object>>();
 
         public void AddField(string name, object value)
         {

@@ -85,7 +85,7 @@ namespace JallaNix.API
         {
             string appKey = "YOUR_YOUDAO_APP_KEY";
             string salt = Guid.NewGuid().ToString("N");
-            string curtime = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
+            string curtime = DateTime.Now.ToInt64().ToString();
             // v3 signs the text itself when it has at most 20 characters, otherwise its first 10
             // characters, its length and its last 10 characters.
             string input = text.Length <= 20 ? text : text.Substring(0, 10) + text.Length + text.Substring(text.Length - 10);

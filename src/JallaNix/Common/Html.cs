@@ -1,3 +1,5 @@
+using ryCommon;
+
 namespace JallaNix.Common
 {
     /// <summary>
@@ -14,12 +16,7 @@ namespace JallaNix.Common
         /// <returns>找不到节点或属性时返回空字符串</returns>
         public static string GetAttr(HtmlAgilityPack.HtmlDocument doc, string xpath, string attr)
         {
-            var node = doc?.DocumentNode.SelectSingleNode(xpath);
-            if (node == null)
-                return "";
-            if (string.IsNullOrEmpty(attr))
-                return node.InnerText;
-            return node.GetAttributeValue(attr, "");
+            return doc.GetAttr(xpath, attr, "");
         }
     }
 }
