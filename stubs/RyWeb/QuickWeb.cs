@@ -104,7 +104,7 @@ namespace RyWeb
 
         public string UrlEncode(string text)
         {
-            return UrlEncode(text, Encoding.UTF8);
+            return WebDecode.UrlEncode(text);
         }
 
         public string UrlEncode(string text, Encoding encoding)

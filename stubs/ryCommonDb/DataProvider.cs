@@ -77,7 +77,10 @@ namespace ryCommonDb
 
         protected abstract DbConnection CreateConnection(string connStr);
         protected abstract DbDataAdapter CreateAdapter(DbCommand cmd);
-        protected abstract bool TableExists(string tableName);
+        /// <summary>
+        /// A query that gives a row when the table named @name exists.
+        /// </summary>
+        protected abstract string TableExistsSql { get; }
         protected abstract string IdColumn { get; }
         protected abstract string ColumnType(object sample);
 
@@ -160,7 +163,9 @@ namespace ryCommonDb
 
         public int CreateDb(RyQuickSQL quickSQL)
         {
-            if (TableExists(quickSQL.TableName)) return 0;
+            RyQuickSQL q = new RyQuickSQL(quickSQL.TableName);
+            q.AddParameter("name", quickSQL.TableName);
+            if (ReadData(TableExistsSql, q).HaveData()) return 0;
             string columns = string.Join(",", quickSQL.Fields.Select(f => f.Key + " " + ColumnType(f.Value)));
             return ExecuteNonQuery("create table " + quickSQL.TableName + "(" + IdColumn + (columns.Length > 0 ? "," + columns : "") + ")", null);
         }

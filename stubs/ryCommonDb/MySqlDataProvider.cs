@@ -17,12 +17,7 @@ namespace ryCommonDb
             return new MySqlDataAdapter((MySqlCommand)cmd);
         }
 
-        protected override bool TableExists(string tableName)
-        {
-            RyQuickSQL q = new RyQuickSQL(tableName);
-            q.AddParameter("name", tableName);
-            return ReadData("select 1 from information_schema.tables where table_schema=database() and table_name=@name", q).HaveData();
-        }
+        protected override string TableExistsSql => "select 1 from information_schema.tables where table_schema=database() and table_name=@name";
 
         protected override string IdColumn => "id int auto_increment primary key";
 

@@ -26,12 +26,7 @@ namespace ryCommonDb
             return new SqliteDataAdapter((SqliteCommand)cmd);
         }
 
-        protected override bool TableExists(string tableName)
-        {
-            RyQuickSQL q = new RyQuickSQL(tableName);
-            q.AddParameter("name", tableName);
-            return ReadData("select 1 from sqlite_master where type='table' and name=@name", q).HaveData();
-        }
+        protected override string TableExistsSql => "select 1 from sqlite_master where type='table' and name=@name";
 
         protected override string IdColumn => "id integer primary key autoincrement";
 

@@ -47,23 +47,7 @@ namespace Interface.TargetGet
                             continue;
                     }
 
-                    TargetRes curApp = new TargetRes();
-                    curApp.SiteOk = true;
-                    curApp.ResName = cf.Name;
-                    curApp.pkgName = "";
-                    curApp.ApkDownUrl = cf.Url;
-                    curApp.ResVer = "";
-                    curApp.NewFeature = "";
-                    curApp.authorName = "";
-                    curApp.IconUrl = "";
-                    curApp.PrivacyAgreement = "";
-                    curApp.ApkPublishTime = cf.UpdateTime;
-                    curApp.appId = dids[d] + "_" + cf.Id;
-                    curApp.FileSize = 0;
-                    curApp.TargetUrl = cf.Url;
-                    if (curApp.ResName.Length > 0)
-                        curApp.IsOk = true;
-                    ret.List.Add(curApp);
+                    ret.List.Add(ToRes(dids[d], cf));
                 }
             }
 
@@ -149,22 +133,9 @@ namespace Interface.TargetGet
                     if (cf.Id != id)
                         continue;
 
-                    app.appId = dids[d] + "_" + cf.Id;
-                    app.ResName = cf.Name;
-                    app.pkgName = "";
-                    app.ApkDownUrl = cf.Url;
-                    app.ResVer = "";
-                    app.authorName = "";
-                    app.IconUrl = "";
-                    app.PrivacyAgreement = "";
-                    app.ApkPublishTime = cf.UpdateTime;
-                    app.TargetUrl = cf.Url;
-                    if (app.ResName.Length > 0)
-                    {
-                        app.IsOk = true;
-                        app.StateMsg = "";
-                        return app;
-                    }
+                    TargetRes found = ToRes(dids[d], cf);
+                    if (found.IsOk)
+                        return found;
                 }
             }
 
@@ -180,6 +151,21 @@ namespace Interface.TargetGet
             return app;
         }
 
+        /// <summary>
+        /// 合作站记录转为资源：名称、地址、更新时间，appId为“网站did_记录id”
+        /// </summary>
+        private static TargetRes ToRes(int did, JallaNix.TypeInfos.CooperInfo cf)
+        {
+            TargetRes res = new TargetRes();
+            res.SiteOk = true;
+            res.ResName = cf.Name;
+            res.ApkDownUrl = cf.Url;
+            res.TargetUrl = cf.Url;
+            res.ApkPublishTime = cf.UpdateTime;
+            res.appId = did + "_" + cf.Id;
+            res.IsOk = res.ResName.Length > 0;
+            return res;
+        }
     }
 
 }

@@ -161,7 +161,7 @@ namespace JallaNix.API
         {
             string appid = "YOUR_BAIDU_APPID";
             string salt = new Random().Next(10000, int.MaxValue).ToString();
-            string sign = rySafe.MD5Sha1.GetMD5(appid + text + salt + "YOUR_BAIDU_SECRET_KEY").ToLower();
+            string sign = rySafe.MD5Sha1.GetMD5(appid + text + salt + "YOUR_BAIDU_SECRET_KEY");
             string data = "q=" + web.UrlEncode(text, Encoding.UTF8) + "&from=auto&to=zh&appid=" + appid +
                 "&salt=" + salt + "&sign=" + sign;
             HttpResult hr = web.Post("https://fanyi-api.baidu.com/api/trans/vip/translate", data);
