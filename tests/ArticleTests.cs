@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using JallaNix.AI;
 using ryc;
-using ryCommonDb;
 using Xunit;
 
 namespace JallaNix.Tests
@@ -15,7 +14,6 @@ namespace JallaNix.Tests
     public class ArticleTests : IDisposable
     {
         private const string Project = "test-artice";
-        private const string QoData = "Data Source=127.0.0.1;Initial Catalog=qoData;User ID=sa;Password=YOUR_MSSQL_PASSWORD";
         // Catalogue pages with sections: A on cr173, B on pc6.
         private static readonly SearchInfo PageA = new SearchInfo { site_name = "西西软件园", name = "7-Zip 23.01 官方版下载 - 西西软件园", url = "https://www.cr173.com/soft/31000.html" };
         private static readonly SearchInfo PageB = new SearchInfo { site_name = "PC6下载站", name = "7-Zip下载 23.01 最新版 - PC6下载站", url = "https://www.pc6.com/softview/SoftView_52001.html" };
@@ -25,33 +23,20 @@ namespace JallaNix.Tests
             TestEnv.Local();
             Dispose();
             // Keywords with empty pieces, which match nothing.
-            Sql("insert into custom_section(id,name,section_list) values(1,'功能介绍','功能|特点'),(2,'更新日志','更新|日志'),(3,'总览','简介|概述|'),"
+            TestEnv.Sql("Process_SQLCon", "insert into custom_section(id,name,section_list) values(1,'功能介绍','功能|特点'),(2,'更新日志','更新|日志'),(3,'总览','简介|概述|'),"
                 + "(4,'使用方法','使用|教程'),(5,'常见问题','问题||FAQ'),(6,'小编点评','点评')");
         }
 
         public void Dispose()
         {
-            Sql("delete from sections where project_id=@p0", Project);
-            Sql("delete from custom_section where id between 1 and 6");
-        }
-
-        private static DataTable Sql(string sql, params object[] args)
-        {
-            var db = new SqlDataProvider();
-            Assert.Equal(1, db.ConnDb(QoData));
-            var q = new RyQuickSQL("sections");
-            for (int i = 0; i < args.Length; i++) q.AddParameter("p" + i, args[i]);
-            DataSet ds = new DataSet();
-            if (sql.StartsWith("select")) ds = db.ReadData(sql, q);
-            else Assert.True(db.ExecuteNonQuery(sql, q) >= 0, db.GetLastError());
-            db.Free();
-            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
+            TestEnv.Sql("Process_SQLCon", "delete from sections where project_id=@p0", Project);
+            TestEnv.Sql("Process_SQLCon", "delete from custom_section where id between 1 and 6");
         }
 
         private static string[] Stored(string url)
         {
-            return Sql("select section_name,custom_section_id from sections where project_id=@p0 and from_url=@p1 order by id", Project, url)
-                .Rows.Cast<DataRow>().Select(r => r[0] + "=" + r[1]).ToArray();
+            return TestEnv.Sql("Process_SQLCon", "select section_name,custom_section_id from sections where project_id=@p0 and from_url=@p1 order by id", Project, url)
+                .Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + "=" + r[1]).ToArray();
         }
 
         [Fact]
@@ -69,7 +54,7 @@ namespace JallaNix.Tests
         [Fact]
         public void InsertDbStoresSectionsUnderTheCategoryTheirHeadingNames()
         {
-            Sql("insert into sections(project_id,section_name,section_text,from_url) values(@p0,'软件简介','旧内容',@p1)", Project, PageA.url);
+            TestEnv.Sql("Process_SQLCon", "insert into sections(project_id,section_name,section_text,from_url) values(@p0,'软件简介','旧内容',@p1)", Project, PageA.url);
             // The page's title (no text under it), its empty heading and its empty text are not stored.
             var sectionsA = new[] { "软件简介=3", "功能特点=1", "使用教程=4", "常见问题=5", "更新日志=2", "相关下载=0" };
             SetMSSqlDb.InsertDb(Project, "压缩软件", PageA, new Artice(PageA.url));
@@ -78,7 +63,7 @@ namespace JallaNix.Tests
             Assert.Equal(new[] { "软件概述=3", "功能介绍=1", "更新日志=2", "小编点评=6" }, Stored(PageB.url));
             SetMSSqlDb.InsertDb(Project, "压缩软件", PageA);
             Assert.Equal(sectionsA, Stored(PageA.url));
-            DataRow row = Sql("select * from sections where project_id=@p0 and section_name='软件简介'", Project).Rows[0];
+            DataRow row = TestEnv.Sql("Process_SQLCon", "select * from sections where project_id=@p0 and section_name='软件简介'", Project).Tables[0].Rows[0];
             Assert.Equal("7-Zip 是一款开源的压缩软件，压缩率高。\n支持 7z、ZIP、RAR 等多种格式。", row["section_text"]);
             Assert.Equal(new object[] { "压缩软件", "西西软件园", PageA.name }, new[] { row["project_name"], row["site_name"], row["from_name"] });
         }

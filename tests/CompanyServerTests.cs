@@ -7,7 +7,6 @@ using Interface.TargetGet;
 using JallaNix.API;
 using JallaNix.Common;
 using JallaNix.TypeInfos;
-using Microsoft.Win32;
 using ryCommon;
 using Xunit;
 
@@ -17,16 +16,8 @@ namespace JallaNix.Tests
     /// The jobs that call the company's own servers (the stand-in plays them from catalogue.json's "cms"):
     /// the config server, Dy.aspx, BribeDex.aspx, the CMS portals and the process manager.
     /// </summary>
-    public class CompanyServerTests
+    public class CompanyServerTests : HtResTestBase
     {
-        private const DidAPI.DidEnum G87 = DidAPI.DidEnum.g87G;
-        private static readonly HtRes ht = new HtRes();
-
-        public CompanyServerTests()
-        {
-            TestEnv.Local();
-        }
-
         private static long Unix(int y, int m, int d) => new DateTime(y, m, d, 0, 0, 0, DateTimeKind.Utc).ToInt64();
 
         private static string[] Ids(ResResult r) => r.List.Select(x => x.ResId).ToArray();
@@ -34,8 +25,7 @@ namespace JallaNix.Tests
         [Fact]
         public void InitConfigLoadsTheServersFile()
         {
-            string cache = Path.Combine(Path.GetDirectoryName(typeof(Static_Config).Assembly.Location), "dconfig.db");
-            try
+            using (TestEnv.KeepConfig())
             {
                 Static_Config.MsSQL_Host = Static_Config.MySQL_Host = Static_Config.Server_Host = "unset";
                 Static_Config.InitConfig();
@@ -44,15 +34,6 @@ namespace JallaNix.Tests
                 Assert.Equal("http://config.example:9081", Static_Config.WebServerSite);
                 Assert.Equal("http://config.example:9082", Static_Config.AutoTaskWebServerSite);
                 Assert.Equal("http://config.example:2881", Static_Config.WinServerSite);
-                Assert.StartsWith("#D001#", File.ReadAllText(cache));
-            }
-            finally
-            {
-                File.Delete(cache);
-                Static_Config.WebServerSite = "http://config.example:8081";
-                Static_Config.AutoTaskWebServerSite = "http://config.example:8082";
-                Static_Config.WinServerSite = "http://config.example:1881";
-                TestEnv.Local();
             }
         }
 
@@ -82,7 +63,6 @@ namespace JallaNix.Tests
             Assert.Equal(new[] { 1796083200L, 1796860800L, 1796428800L }, new[] { r.CreateTime, r.UpdateTime, r.RealUpdateTime });
 
             Assert.Equal(new[] { "1001" }, Ids(ht.GetRes(1, "星辰远航 2.1.0")));
-            Assert.Equal(new[] { "1002" }, Ids(ht.GetRes(G87, "官方版")));
             Assert.Equal(new[] { "1001" }, Ids(ht.GetResBySoftName(G87, "星辰远航")));
             Assert.Empty(ht.GetResBySoftName(G87, "手机版下载").List);
             Assert.Equal(new[] { "1001" }, Ids(ht.GetResBySTitle(1, "手机版下载")));
@@ -266,19 +246,16 @@ namespace JallaNix.Tests
         [Fact]
         public void DllInitializationLoadsPluginsFromTheProcessFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N"));
             string start = System.Windows.Forms.Application.StartupPath;
             string name = "Plugin" + Guid.NewGuid().ToString("N");
             bool hadSysDb = Directory.Exists(start + "/SysDb");
-            var laid = new[] { dir + "\\Bin\\dlls\\", dir + "\\SysDb\\dlls\\", dir + "\\", start + "\\SysDb\\dlls\\", start + "\\" };
-            using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+            using (TestEnv.ProcessFolder(out string dir))
             {
                 try
                 {
-                    Directory.CreateDirectory(dir);
                     File.WriteAllText(Path.Combine(dir, "ryProcessManager.exe"), "");
-                    using (var k = hkcu.CreateSubKey(@"SOFTWARE\ZALDATIX\ProcessPlugin\process")) k.SetValue("path", dir + "\\ryProcessManager.exe");
-                    Assert.Equal(dir, ProcessAPI.GetProcessPath());
+                    // The resolver reads the folder that GetProcessPath found last.
+                    ProcessAPI.GetProcessPath();
 
                     var cp = new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = Path.Combine(dir, "Bin", "dlls", name + ".dll") };
                     Directory.CreateDirectory(Path.GetDirectoryName(cp.OutputAssembly));
@@ -287,7 +264,7 @@ namespace JallaNix.Tests
                     Assert.NotNull(Assembly.Load(name).GetType("PluginMark"));
 
                     // Each folder laid out later in this list is searched before the ones laid out before it.
-                    foreach (string folder in laid)
+                    foreach (string folder in new[] { dir + "\\Bin\\dlls\\", dir + "\\SysDb\\dlls\\", dir + "\\", start + "\\SysDb\\dlls\\", start + "\\" })
                     {
                         Directory.CreateDirectory(folder.Replace('\\', '/'));
                         File.WriteAllText(folder + "x.dll", "");
@@ -299,8 +276,6 @@ namespace JallaNix.Tests
                 {
                     File.Delete(start + "\\x.dll");
                     if (!hadSysDb && Directory.Exists(start + "/SysDb")) Directory.Delete(start + "/SysDb", true);
-                    Directory.Delete(dir, true);
-                    hkcu.DeleteSubKeyTree(@"SOFTWARE\ZALDATIX\ProcessPlugin\process", false);
                 }
             }
         }

@@ -1,10 +1,7 @@
 using System.Linq;
 using System.Net;
 using JallaNix.API;
-using JallaNix.SearchEngine.Types;
 using JallaNix.TypeInfos;
-using Newtonsoft.Json.Linq;
-using ryCommonDb;
 using Xunit;
 
 namespace JallaNix.Tests
@@ -13,24 +10,9 @@ namespace JallaNix.Tests
     /// HtRes's content checks that go over the network: pages, images, icons and download files of the
     /// catalogue's CMS records (stand-in data in catalogue.json's "cms").
     /// </summary>
-    public class ContentCheckTests
+    public class ContentCheckTests : HtResTestBase
     {
-        private const DidAPI.DidEnum G87 = DidAPI.DidEnum.g87G;
-        private static readonly HtRes ht = new HtRes();
-
-        public ContentCheckTests()
-        {
-            TestEnv.Local();
-        }
-
         private static ResInfo Res(int id) => ht.GetRes(G87, id).List.Single();
-
-        private static string[] Names(CheckResult r) => r.ScoreList.Select(s => s.ScoreName).ToArray();
-
-        /// <summary>
-        /// The entries ("datas") of the score named name.
-        /// </summary>
-        private static JToken[] Datas(CheckResult r, string name) => JObject.Parse(r.ScoreList.Single(s => s.ScoreName == name).ScoreJson)["datas"].ToArray();
 
         [Fact]
         public void IsHaveContentLinkReadsTheContentPart()
@@ -67,25 +49,23 @@ namespace JallaNix.Tests
         public void CheckErrorProbesDownloadsUnlessAPartnerServesThem()
         {
             Assert.Empty(Names(ht.CheckError(G87, Res(1001), false)).Intersect(new[] { "大小与实际大小相差太大", "下载地址错误,找不到文件" }));
-            var size = ht.CheckError(G87, Res(1002), false).ScoreList.Single(s => s.ScoreName == "大小与实际大小相差太大");
-            Assert.Equal(220, size.RuleId);
-            Assert.Equal((2097152L, 8388608L), ((long)JObject.Parse(size.ScoreJson)["datas"][0]["realsize"], (long)JObject.Parse(size.ScoreJson)["datas"][0]["htmlsize"]));
+            var r = ht.CheckError(G87, Res(1002), false);
+            Assert.Equal(220, r.ScoreList.Single(s => s.ScoreName == "大小与实际大小相差太大").RuleId);
+            var size = Datas(r, "大小与实际大小相差太大")[0];
+            Assert.Equal((2097152L, 8388608L), ((long)size["realsize"], (long)size["htmlsize"]));
 
             var missing = Res(1003);
             Assert.Equal(221, ht.CheckError(G87, missing, false, true, 1).ScoreList.Single(s => s.ScoreName == "下载地址错误,找不到文件").RuleId);
             // 1004 is listed in a partner site's soft_ids; 1003 gets an enabled autoupdate_task.
             Assert.DoesNotContain("下载地址错误,找不到文件", Names(ht.CheckError(G87, Res(1004), false, true, 1)));
-            IDbInterface db = new MySqlDataProvider();
-            Assert.Equal(1, db.ConnDb("Database=process;Data Source=127.0.0.1;User Id=root;Password=YOUR_MYSQL_PASSWORD;"));
+            TestEnv.Sql("Process_MySQLCon", "insert into autoupdate_task(Did,ResId,Enabled) values(1,1003,0),(1,1003,1)");
             try
             {
-                db.ExecuteNonQuery("insert into autoupdate_task(Did,ResId,Enabled) values(1,1003,0),(1,1003,1)", null);
                 Assert.DoesNotContain("下载地址错误,找不到文件", Names(ht.CheckError(G87, missing, false, true, 1)));
             }
             finally
             {
-                db.ExecuteNonQuery("delete from autoupdate_task where Did=1 and ResId=1003", null);
-                db.Free();
+                TestEnv.Sql("Process_MySQLCon", "delete from autoupdate_task where Did=1 and ResId=1003");
             }
         }
 

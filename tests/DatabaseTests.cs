@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using JallaNix.API;
 using JallaNix.TargetGet;
 using Newtonsoft.Json.Linq;
@@ -29,30 +28,14 @@ namespace JallaNix.Tests
         {
             TestEnv.Local();
             string bad = string.Join(",", badIds.DefaultIfEmpty(0));
-            Sql("Process_MySQLCon", "delete from dids_badwords where id in (" + bad + ");delete from click_badword where FromWordId in (" + bad + ")");
-            Sql("Process_MySQLCon", "delete from virtual_pkgname where id in (" + string.Join(",", vids.DefaultIfEmpty(0)) + ")");
-            Sql("Process_SQLCon", "delete from Division where dId in (1,6,8,7001)");
-        }
-
-        /// <summary>
-        /// Runs sql with @p0, @p1, ... on the library's own connection string (named), for setup and checks.
-        /// </summary>
-        private static DataSet Sql(string con, string sql, params object[] args)
-        {
-            var cs = (string)typeof(Static_Config).GetProperty(con, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            IDbInterface db = new MySqlDataProvider();
-            Assert.Equal(1, db.ConnDb(cs));
-            var q = new RyQuickSQL("");
-            for (int i = 0; i < args.Length; i++) q.AddParameter("p" + i, args[i]);
-            var ds = db.ReadData(sql, q);
-            Assert.Equal("", db.GetLastError());
-            db.Free();
-            return ds;
+            TestEnv.Sql("Process_MySQLCon", "delete from dids_badwords where id in (" + bad + ");delete from click_badword where FromWordId in (" + bad + ")");
+            TestEnv.Sql("Process_MySQLCon", "delete from virtual_pkgname where id in (" + string.Join(",", vids.DefaultIfEmpty(0)) + ")");
+            TestEnv.Sql("Process_SQLCon", "delete from Division where dId in (1,6,8,7001)");
         }
 
         private int BadRow(int did, string word, int range = 7, int engWord = 0, int enabled = 1, string white = "")
         {
-            int id = Sql("Process_MySQLCon", "insert into dids_badwords(did,word,WhiteList,WordRange,IsEngWord,Enabled,level,Des,WordType) " +
+            int id = TestEnv.Sql("Process_MySQLCon", "insert into dids_badwords(did,word,WhiteList,WordRange,IsEngWord,Enabled,level,Des,WordType) " +
                 "values(@p0,@p1,@p2,@p3,@p4,@p5,3,'危险品','违禁;');select LAST_INSERT_ID()", did, word, white, range, engWord, enabled).GetFirstRowCellValue();
             badIds.Add(id);
             return id;
@@ -74,7 +57,7 @@ namespace JallaNix.Tests
             int id2 = VirtualPkgName.Add(url + "/2");
             vids.Add(id2);
             Assert.True(id2 > id);
-            Assert.Equal(1, Sql("Process_MySQLCon", "select count(*) from virtual_pkgname where url=@p0", url).GetFirstRowCellValue());
+            Assert.Equal(1, TestEnv.Sql("Process_MySQLCon", "select count(*) from virtual_pkgname where url=@p0", url).GetFirstRowCellValue());
             Assert.Equal(url, VirtualPkgName.GetVUrl("vid." + id));
             Assert.Equal(url + "/2", VirtualPkgName.GetVUrl("VID." + id2));
             foreach (var name in new[] { id.ToString(), "pkg." + id, "vid.", "vid.x" + id, "vid." + (id2 + 1000) })
@@ -84,7 +67,7 @@ namespace JallaNix.Tests
         [Fact]
         public void DidNamesComeFromDivisionRows()
         {
-            Sql("Process_SQLCon", "insert into Division(dId,Name) values(1,@p0),(6,@p1),(8,@p2),(7001,@p3)", "87G下载", "技术部", "下载王", "编辑部");
+            TestEnv.Sql("Process_SQLCon", "insert into Division(dId,Name) values(1,@p0),(6,@p1),(8,@p2),(7001,@p3)", "87G下载", "技术部", "下载王", "编辑部");
             Assert.Equal("编辑部", DidAPI.GetDidName("7001"));
             Assert.Equal("下载王", DidAPI.GetDidName("downwn"));
             Assert.Equal("技术部", DidAPI.GetDidName(DidAPI.DidEnum.gJiShu));
@@ -111,7 +94,7 @@ namespace JallaNix.Tests
             Assert.Equal("炸弹(违禁),枪支(违禁)", all.MatchText);
             Assert.Equal(new[] { 2, 8 }, all.Datas[0].MatchList.Select(m => m.Pos));
             Assert.Equal(new[] { 5 }, all.Datas[1].MatchList.Select(m => m.Pos));
-            Assert.Equal(new[] { "炸弹", "枪支" }, Sql("Process_MySQLCon", "select word from click_badword where FromWordId=@p0 order by id", id)
+            Assert.Equal(new[] { "炸弹", "枪支" }, TestEnv.Sql("Process_MySQLCon", "select word from click_badword where FromWordId=@p0 order by id", id)
                 .Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()));
 
             var one = JObject.Parse(BadWord.HaveBadWordPro(1, content, 1));
@@ -120,7 +103,7 @@ namespace JallaNix.Tests
             Assert.Equal("炸弹", (string)one["badword"]);
             Assert.Equal(3, (int)one["level"]);
             Assert.Equal("危险品", (string)one["desc"]);
-            Assert.Equal(3, Sql("Process_MySQLCon", "select count(*) from click_badword where FromWordId=@p0", id).GetFirstRowCellValue());
+            Assert.Equal(3, TestEnv.Sql("Process_MySQLCon", "select count(*) from click_badword where FromWordId=@p0", id).GetFirstRowCellValue());
         }
 
         [Fact]
@@ -140,7 +123,7 @@ namespace JallaNix.Tests
             Assert.Equal(new[] { "甲词", "丙词", "丁词" }, Words(1, text, 3));
             Assert.Equal(1, BadWord.HaveBadWordListPro(1, text, 1).MatchCount);
             foreach (var id in badIds.ToArray())
-                Sql("Process_MySQLCon", "update dids_badwords set Enabled=0 where id=@p0", id);
+                TestEnv.Sql("Process_MySQLCon", "update dids_badwords set Enabled=0 where id=@p0", id);
 
             // English words match whole words only (case ignored, a digit is a boundary); other
             // words match inside words; white-listed text around a hit clears it; a "*" rule is a

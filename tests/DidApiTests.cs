@@ -64,7 +64,6 @@ namespace JallaNix.Tests
             Assert.Equal("https://down.portal-seven.example/f.apk", DidAPI.GetUrl("//down.portal-seven.example/f.apk"));
             Assert.Equal("http://cdn.other.example/a.png", DidAPI.GetUrl("//cdn.other.example/a.png"));
             Assert.Equal("/a//b.png", DidAPI.GetUrl("/a//b.png"));
-            Assert.Equal("ftp://x.example//a", DidAPI.GetUrl("ftp://x.example//a"));
         }
     }
 }

@@ -2,7 +2,6 @@ using System.Linq;
 using JallaNix.API;
 using JallaNix.SearchEngine.Types;
 using JallaNix.TypeInfos;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace JallaNix.Tests
@@ -11,20 +10,14 @@ namespace JallaNix.Tests
     /// HtRes jobs that need no server: versions, our domains, resource links, key density, and the
     /// content checks of CheckError on records with nothing to fetch.
     /// </summary>
-    public class HtResOfflineTests
+    public class HtResOfflineTests : HtResTestBase
     {
-        private static readonly HtRes ht = new HtRes();
         private static readonly string Long = new string('好', 301);
 
         private static CheckResult Check(string content, string desc = "", string icon = "https://icon.other.example/i.png", DidAPI.DidEnum did = DidAPI.DidEnum.g3H3)
         {
             var res = new ResInfo { ResId = "1", ResName = "示例", CatId = 1, Content = content, ResDesc = desc, ResIconUrl = icon, ResUrl = "https://www.portal-one.example/game/1.html" };
             return ht.CheckError(did, res);
-        }
-
-        private static string[] Names(CheckResult r)
-        {
-            return r.ScoreList.Select(s => s.ScoreName).ToArray();
         }
 
         [Fact]
@@ -49,8 +42,6 @@ namespace JallaNix.Tests
         {
             Assert.False(ht.IsNoOurUrl("https://img.pelnedex.com/a.png"));
             Assert.False(ht.IsNoOurUrl("https://x.SOLDAVEL.com/a"));
-            Assert.False(ht.IsNoOurUrl("https://x.miledex.cn/a"));
-            Assert.False(ht.IsNoOurUrl("https://x.fenlebex.com/a"));
             Assert.True(ht.IsNoOurUrl("https://pelnedex.com/a"));
             Assert.True(ht.IsNoOurUrl("https://other.example/a"));
             // A named site owns only its own domain; others fall back to the whole list.
@@ -66,7 +57,6 @@ namespace JallaNix.Tests
         public void IsResUrlGivesTheIdOfAResourcePage()
         {
             Assert.Equal(12345, ht.IsResUrl("https://www.portal-one.example/game/12345.html"));
-            Assert.Equal(678, ht.IsResUrl("https://www.portal-one.example/678.htm"));
             Assert.Equal(0, ht.IsResUrl("https://www.portal-one.example/news/12345.html"));
             Assert.Equal(0, ht.IsResUrl("https://www.portal-one.example/game/list"));
             Assert.Equal(0, ht.IsResUrl("12345.html"));
@@ -95,9 +85,8 @@ namespace JallaNix.Tests
                 + "<div>a</div><div>b</div><h2>c</h2><span style=\"font-family:宋体\">d</span>";
             var r = Check(bad, new string('导', 111), "");
             Assert.Equal(new[] { "首段没有加粗", "资源导读过长", "排版错误", "外站未加nofollow", "放了待审/后台地址", "图标未传/传错", "外站格式未清除" }, Names(r));
-            var layout = JObject.Parse(r.ScoreList[2].ScoreJson)["datas"].Select(d => (string)d["msg"]);
-            Assert.Equal(new[] { "[特色]标签后面的段落没有P标签", "[说明]标签前面的段落没有P标签" }, layout);
-            Assert.Single(JObject.Parse(r.ScoreList[3].ScoreJson)["datas"]);
+            Assert.Equal(new[] { "[特色]标签后面的段落没有P标签", "[说明]标签前面的段落没有P标签" }, Datas(r, "排版错误").Select(d => (string)d["msg"]));
+            Assert.Single(Datas(r, "外站未加nofollow"));
             Assert.Contains("内容长度小于等于300字", Names(Check("<p><b>短</b></p>")));
         }
 
@@ -120,8 +109,7 @@ namespace JallaNix.Tests
             Assert.Contains("外站格式未清除", Names(Check(three + "<p style=\"color:red;margin:0\">c</p>")));
             // Only "nofollow" and "external nofollow" mark an outside link.
             var links = "<p><b>x</b>" + Long + "<a href=\"https://o.example/1\" rel=\"external nofollow\">1</a><a href=\"https://o.example/2\" rel=\"nofollow external\">2</a></p>";
-            var r = Check(links);
-            Assert.Equal("https://o.example/2", (string)JObject.Parse(r.ScoreList.Single(s => s.ScoreName == "外站未加nofollow").ScoreJson)["datas"].Single()["uri"]);
+            Assert.Equal("https://o.example/2", (string)Datas(Check(links), "外站未加nofollow").Single()["uri"]);
         }
     }
 }

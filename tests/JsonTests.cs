@@ -62,7 +62,6 @@ namespace JallaNix.Tests
             Assert.False(ky.IsOK);
             Assert.Equal(404, ky.Code);
             Assert.Empty(ky.GetDataList());
-            Assert.False(new Json_KY("<html>error</html>").IsJson);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace JallaNix.Tests
                 + "<div class=\"result c-container\"><h3><a href=\"/link?url=3\">Three</a></h3><div class=\"f13\"><a>.c-icon{display:none;}www.three.example</a></div></div>"
                 + "<div class=\"result c-container\"><h3>No link</h3></div>"
                 + "</div><div id=\"page\"><a>2</a><a>下一页&gt;</a></div></body></html>";
-            var rs = new Baidu { NoRetry = true }.GetHtml(page, "https://www.baidu.com/s?wd=x");
+            var rs = new Baidu().GetHtml(page, "https://www.baidu.com/s?wd=x");
             Assert.Equal(200, rs.ResultCode);
             Assert.Equal("1230", rs.ResultCount);
             Assert.Equal(new[]
@@ -52,7 +52,7 @@ namespace JallaNix.Tests
                 + "<div class=\"c-result result\" data-log=\"{&quot;mu&quot;:&quot;https://b.example/two&quot;}\"><article rl-link-href=\"https://m.baidu.com/from=1/b\"><span class=\"c-title-text\">Game Two</span></article></div>"
                 + "<div class=\"c-result result\"><article><div data-module=\"title\">No link</div></article></div>"
                 + "</div><div class=\"new-pagenav\"><a>下一页</a></div></body></html>";
-            var rs = new MBaidu { NoRetry = true }.GetHtml(page);
+            var rs = new MBaidu().GetHtml(page);
             Assert.Equal(200, rs.ResultCode);
             Assert.Equal(new[]
             {
@@ -70,7 +70,7 @@ namespace JallaNix.Tests
                 + "<div class=\"vrResult-x\"><h3 class=\"vr-title\"><a href=\"https://b.example/two\">Game Two</a></h3></div>"
                 + "<div class=\"vrResult\"><h3 class=\"vr-tit\">No link</h3></div>"
                 + "</div><a id=\"ajax_next_page\">更多</a></body></html>";
-            var rs = new MSG { NoRetry = true }.GetHtml(page, "https://m.sogou.com/web/searchList.jsp?keyword=x");
+            var rs = new MSG().GetHtml(page, "https://m.sogou.com/web/searchList.jsp?keyword=x");
             Assert.Equal(200, rs.ResultCode);
             Assert.Equal(new[]
             {
@@ -81,22 +81,17 @@ namespace JallaNix.Tests
         }
 
         [Fact]
-        public void MSMReadsResultsAndItsErrorPage()
+        public void MSMReadsResults()
         {
             var page = "<html><body><div id=\"results\">"
                 + "<div id=\"sc_1\"><a href=\"https://a.example/one\"><span c-bind=\"data.text\">App One</span></a></div>"
                 + "<div id=\"sc_2\"><span c-bind=\"data.text\">No link</span></div>"
                 + "<div id=\"other\"><a href=\"https://c.example/\"><span c-bind=\"data.text\">Not a result</span></a></div>"
                 + "</div></body></html>";
-            var engine = new MSM { NoRetry = true };
-            var rs = engine.GetHtml(page);
+            var rs = new MSM().GetHtml(page);
             Assert.Equal(200, rs.ResultCode);
             Assert.Equal(new[] { "App One|https://a.example/one|https://a.example/one" }, Rows(rs));
             Assert.True(rs.IsEndPage);
-
-            rs = engine.GetHtml(ErrorPage);
-            Assert.Equal(-1000, rs.ResultCode);
-            Assert.Empty(rs.List);
         }
 
         [Fact]
@@ -106,7 +101,7 @@ namespace JallaNix.Tests
                 + "<div class=\"result-content x\" cr-params=\"{&quot;url&quot;:&quot;https://a.example/one&quot;,&quot;pos&quot;:1}\"><div class=\"word-line\">App One</div></div>"
                 + "<div class=\"result-content\" cr-params=\"{&quot;pos&quot;:2}\"><div class=\"word-line\">No link</div></div>"
                 + "</div></body></html>";
-            var rs = new MTT { NoRetry = true }.GetHtml(page);
+            var rs = new MTT().GetHtml(page);
             Assert.Equal(200, rs.ResultCode);
             Assert.Equal(new[] { "App One|https://a.example/one|https://a.example/one" }, Rows(rs));
             Assert.True(rs.IsEndPage);
@@ -123,7 +118,7 @@ namespace JallaNix.Tests
             // GetHtml also dumps each page it reads into a file beside the program; those are removed.
             string dir = System.Windows.Forms.Application.StartupPath;
             var before = Directory.GetFiles(dir, "*.txt");
-            var rs = new PC360 { NoRetry = true }.GetHtml(page);
+            var rs = new PC360().GetHtml(page);
             foreach (var f in Directory.GetFiles(dir, "*.txt").Except(before)) File.Delete(f);
             Assert.Equal(200, rs.ResultCode);
             Assert.Equal(new[]
@@ -136,15 +131,14 @@ namespace JallaNix.Tests
         [Fact]
         public void ErrorPagesAndBaiduFallbacks()
         {
-            foreach (ISearchEngine engine in new ISearchEngine[] { new MBaidu(), new MSG(), new MTT(), new PC360() })
+            foreach (ISearchEngine engine in new ISearchEngine[] { new MBaidu(), new MSG(), new MSM(), new MTT(), new PC360() })
             {
-                engine.NoRetry = true;
                 var rs = engine.GetHtml(ErrorPage);
                 Assert.Equal(-1000, rs.ResultCode);
                 Assert.Empty(rs.List);
             }
             Assert.Equal(-1000, new MBaidu().GetHtml(VerifyPage).ResultCode);
-            var baidu = new Baidu { NoRetry = true };
+            var baidu = new Baidu();
             Assert.Equal(-1000, baidu.GetHtml(VerifyPage).ResultCode);
 
             // Without the nums block the count comes from the hint_ span; site names map to hosts;

@@ -23,12 +23,10 @@ namespace JallaNix.Tests
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, string> files = new Dictionary<string, string>();
         private readonly string site;
-        private readonly string[] sites = { Static_Config.WebServerSite, Static_Config.AutoTaskWebServerSite, Static_Config.WinServerSite };
-        private readonly string cache = Path.GetDirectoryName(typeof(Static_Config).Assembly.Location) + "/dconfig.db";
+        private readonly IDisposable config = TestEnv.KeepConfig();
 
         public StaticConfigTests()
         {
-            File.Delete(cache);
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             site = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
@@ -58,11 +56,7 @@ namespace JallaNix.Tests
         public void Dispose()
         {
             listener.Close();
-            Static_Config.WebServerSite = sites[0];
-            Static_Config.AutoTaskWebServerSite = sites[1];
-            Static_Config.WinServerSite = sites[2];
-            TestEnv.Local();
-            File.Delete(cache);
+            config.Dispose();
         }
 
         private string Serve(string name, string text)
@@ -81,11 +75,6 @@ namespace JallaNix.Tests
             return new JObject { { "mssql_host", name + "-ms" }, { "mysql_host", name + "-my" }, { "server_host", name + "-srv" }, { "WinServerSite", "http://" + name + ".example" } };
         }
 
-        private static string Window(long from, long to)
-        {
-            return from + "-" + to;
-        }
-
         [Fact]
         public void SavedConfigLoadsBack()
         {
@@ -99,7 +88,7 @@ namespace JallaNix.Tests
             Assert.Equal("http://config.example:9081", Static_Config.AutoTaskWebServerSite);
             Assert.Equal("http://config.example:2881", Static_Config.WinServerSite);
             // A config fetched over the network is kept beside the library.
-            Assert.Equal(text, File.ReadAllText(cache));
+            Assert.Equal(text, File.ReadAllText(TestEnv.ConfigCache));
         }
 
         [Fact]
@@ -111,12 +100,12 @@ namespace JallaNix.Tests
                 var config = new JObject { { "data", Hosts("data") }, { "data1", Hosts("data1") }, { "data2", Hosts("data2") }, { "data1_time", data1Time }, { "data2_time", data2Time } };
                 Static_Config.InitConfig(Serve("c.txt", Encode(config)));
             }
-            Load(Window(now - 100, now + 100), Window(now - 100, now + 100));
+            Load((now - 100) + "-" + (now + 100), (now - 100) + "-" + (now + 100));
             Assert.Equal("data1-ms", Static_Config.MsSQL_Host);
             // The start of a window is inside it, the end is not.
-            Load(Window(now - 100, now), Window(now, now + 100));
+            Load((now - 100) + "-" + now, now + "-" + (now + 100));
             Assert.Equal("data2-ms", Static_Config.MsSQL_Host);
-            Load(Window(now + 50, now + 100), "abc-def");
+            Load((now + 50) + "-" + (now + 100), "abc-def");
             Assert.Equal(new[] { "data-ms", "data-my", "data-srv" }, new[] { Static_Config.MsSQL_Host, Static_Config.MySQL_Host, Static_Config.Server_Host });
             Assert.Equal("http://data.example", Static_Config.WinServerSite);
             // A key missing from the chosen block goes back to the built-in value.
@@ -127,11 +116,12 @@ namespace JallaNix.Tests
         public void SourcesWithoutAValidConfigAreSkipped()
         {
             TestEnv.Local();
+            string web = Static_Config.WebServerSite;
             string plain = Serve("plain.txt", "{\"data\":{\"mssql_host\":\"plain\"}}");
             Static_Config.InitConfig(plain);
             Assert.Equal("127.0.0.1", Static_Config.MsSQL_Host);
-            Assert.Equal(sites[0], Static_Config.WebServerSite);
-            Assert.False(File.Exists(cache));
+            Assert.Equal(web, Static_Config.WebServerSite);
+            Assert.False(File.Exists(TestEnv.ConfigCache));
 
             // Sources are tried in turn: a missing file, one not made with "#001#", then a valid
             // one that has text before its marker.

@@ -42,7 +42,7 @@ namespace JallaNix.Tests
         {
             Assert.Equal("你好世界", ProAPI.GoogleTran("Hello world", "auto", "zh-CN", out string err));
             Assert.Equal("", err);
-            // A text not in the source language named comes back as it is.
+            // A text not in the source language named comes back as it is: the wrapper's source half.
             Assert.Equal("你好世界", ProAPI.GoogleTran_EnToChs("Hello world"));
             Assert.Equal("こんにちは世界", ProAPI.GoogleTran_EnToChs("こんにちは世界"));
             Assert.Equal("你好世界", ProAPI.GoogleTran_ToChs("こんにちは世界"));

@@ -12,6 +12,7 @@ if [ "${1:-}" != --inside ]; then
     command -v mariadbd >/dev/null || need+=(mariadb-server)
     command -v openssl >/dev/null || need+=(openssl)
     command -v ip >/dev/null || need+=(iproute2)
+    command -v python3 >/dev/null || need+=(python3)
     if [ ${#need[@]} -gt 0 ]; then
         apt-get update -qq
         DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null 2>&1
@@ -23,13 +24,14 @@ fi
 
 # Inside the namespace: MariaDB with its own data folder on 127.0.0.1:3306.
 db=$(mktemp -d)
-mariadb-install-db --user=root --datadir="$db/data" --auth-root-authentication-method=normal >/dev/null 2>&1
+mariadb-install-db --user=root --datadir="$db/data" --auth-root-authentication-method=normal >/dev/null
 mariadbd --user=root --datadir="$db/data" --socket="$db/sock" --pid-file="$db/pid" --port=3306 \
     --bind-address=127.0.0.1 --skip-name-resolve --log-error="$db/err.log" 2>/dev/null &
 dbpid=$!
 trap 'kill $dbpid 2>/dev/null; wait $dbpid 2>/dev/null; rm -rf "$db"' EXIT
-for _ in $(seq 150); do mariadb -S "$db/sock" -e 'select 1' >/dev/null 2>&1 && break; sleep 0.2; done
 sql() { mariadb -S "$db/sock" "$@"; }
+for _ in $(seq 150); do sql -e 'select 1' >/dev/null 2>&1 && break; sleep 0.2; done
+sql -e 'select 1' >/dev/null 2>&1 || { cat "$db/err.log" >&2; echo "MariaDB did not start" >&2; exit 1; }
 # Users and passwords as Static_Config's connection strings name them.
 sql -e "create database process; create database process_logs; create database qoData;
   create or replace user 'root'@'127.0.0.1' identified by 'YOUR_MYSQL_PASSWORD'; grant all on *.* to 'root'@'127.0.0.1';
@@ -38,13 +40,12 @@ for f in "$root"/src/Schema/*.sql; do
     [ -e "$f" ] && sql "$(basename "$f" .sql)" <"$f"
 done
 
-out=$(mktemp -d)
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
-set +e
-MONO_IOMAP=all xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net452/xunit.console.exe" \
-    "$root/tests/bin/Debug/net48/JallaNix.Tests.dll" -noshadow -xml "$out/results.xml" "${@:2}"
-set -e
-python3 - "$out/results.xml" <<'PY'
+# The runner of the version that the test project restores.
+runner=$(sed -n 's/.*"xunit.runner.console" Version="\([^"]*\)".*/\1/p' "$root/tests/JallaNix.Tests.csproj")
+MONO_IOMAP=all xvfb-run -a mono "$packages/xunit.runner.console/$runner/tools/net452/xunit.console.exe" \
+    "$root/tests/bin/Debug/net48/JallaNix.Tests.dll" -noshadow -xml "$db/results.xml" "${@:2}" || true
+python3 - "$db/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find('assembly')
 total, failed, skipped, errors = (int(a.get(k, 0)) for k in ('total', 'failed', 'skipped', 'errors'))
