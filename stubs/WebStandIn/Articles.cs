@@ -8,16 +8,17 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
+using ryCommon;
 
 namespace WebStandIn
 {
     public static class Pages
     {
-        public static IEnumerable<JObject> All => Catalogue.List("pages").OfType<JObject>();
+        public static IEnumerable<JObject> All => Catalogue.List("pages");
 
-        public static string Url(JObject page) => (string)page["url"] ?? "";
+        public static string Url(JObject page) => page.GetJsonValue("url");
 
-        public static string Title(JObject page) => (string)page["title"] ?? "";
+        public static string Title(JObject page) => page.GetJsonValue("title");
 
         /// <summary>
         /// The pages whose titles hold every word of the query, in catalogue order.
@@ -44,16 +45,16 @@ namespace WebStandIn
     {
         public bool Serves(string host, int port)
         {
-            return Pages.All.Any(p => Uri.TryCreate(Pages.Url(p), UriKind.Absolute, out Uri u) && u.Host == host);
+            return Catalogue.WithUrl(Pages.All, host).Any();
         }
 
         public Response Handle(Request request)
         {
-            JObject page = Pages.All.FirstOrDefault(p => Uri.TryCreate(Pages.Url(p), UriKind.Absolute, out Uri u) && u.Host == request.Host && u.AbsolutePath == request.Path);
+            JObject page = Catalogue.WithUrl(Pages.All, request.Host, request.Path).FirstOrDefault();
             if (page == null) return null;
             string title = Pages.Html(Pages.Title(page));
             var sb = new StringBuilder("<html><head><meta charset=\"utf-8\"><title>" + title + "</title></head><body><h1>" + title + "</h1>\n<div class=\"content\">\n");
-            foreach (JObject section in (page["sections"] as JArray ?? new JArray()).OfType<JObject>())
+            foreach (JObject section in Catalogue.List(page, "sections"))
             {
                 sb.Append("<h2>" + Pages.Html((string)section["heading"]) + "</h2>\n");
                 foreach (string line in ((string)section["text"] ?? "").Split('\n'))

@@ -13,7 +13,7 @@ namespace WebStandIn
     {
         public bool Serves(string host, int port)
         {
-            return Cms.Sites[host] != null;
+            return Cms.IsSite(host);
         }
 
         public Response Handle(Request request)

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
+using ryCommon;
 
 namespace WebStandIn
 {
@@ -16,20 +17,27 @@ namespace WebStandIn
     {
         internal static JObject Sites => (JObject)Catalogue.Data["cms"]["sites"];
 
-        public bool Serves(string host, int port)
+        /// <summary>
+        /// Whether host is one of the CMS portals.
+        /// </summary>
+        internal static bool IsSite(string host)
         {
             return Sites[host] != null;
         }
 
+        public bool Serves(string host, int port)
+        {
+            return IsSite(host);
+        }
+
         public Response Handle(Request request)
         {
-            // Like the portals' web servers, doubled slashes in the path are taken as one.
-            if (request.Path.TrimStart('/') != "index.php") return null;
+            if (request.Path != "/index.php") return null;
             var site = (JObject)Sites[request.Host];
             if (site["error_page"] != null) return Response.Text((string)site["error_page"], status: 500);
             var form = request.Form;
             string P(string name) => form[name] ?? request.Query[name] ?? "";
-            long L(string name) => Num(P(name));
+            long L(string name) => P(name).ToInt64();
             lock (site)
             {
                 switch (request.Query["c"] + "." + request.Query["a"])
@@ -75,7 +83,7 @@ namespace WebStandIn
                     case "api.SaveSoftCooper":
                         {
                             if (P("name").Length == 0) return Fail("名称不能为空");
-                            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+                            long now = DateTime.Now.ToInt64();
                             var coopers = (JArray)(site["coopers"] ?? (site["coopers"] = new JArray()));
                             coopers.Add(new JObject { { "id", coopers.Select(c => (long)c["id"]).DefaultIfEmpty(0).Max() + 1 }, { "name", P("name") }, { "url", P("url") }, { "note", P("note") },
                                 { "cooper", L("cooperid") }, { "soft_ids", "" }, { "inputtime", now }, { "updatetime", now },
@@ -119,7 +127,7 @@ namespace WebStandIn
                 var counts = new JObject();
                 foreach (string model in new[] { "news", "download", "zhuanji", "special_news" })
                 {
-                    counts[model] = List(site, "content").Count(r => ((string)r["model"] ?? "download") == model && (string)r[who] == user && InTime(r, time, start, end));
+                    counts[model] = Catalogue.List(site, "content").Count(r => ((string)r["model"] ?? "download") == model && (string)r[who] == user && InTime(r, time, start, end));
                 }
                 return counts;
             }
@@ -136,21 +144,16 @@ namespace WebStandIn
             return Response.Json(new JObject { { "code", 0 }, { "msg", msg }, { "data", "" } });
         }
 
-        static IEnumerable<JObject> List(JObject site, string name)
-        {
-            return (site[name] as JArray ?? new JArray()).Cast<JObject>();
-        }
-
-        static IEnumerable<JObject> Cats(JObject site) => List(site, "categories");
-        static IEnumerable<JObject> Coopers(JObject site) => List(site, "coopers");
-        static IEnumerable<JObject> BadWords(JObject site) => List(site, "badwords");
+        static IEnumerable<JObject> Cats(JObject site) => Catalogue.List(site, "categories");
+        static IEnumerable<JObject> Coopers(JObject site) => Catalogue.List(site, "coopers");
+        static IEnumerable<JObject> BadWords(JObject site) => Catalogue.List(site, "badwords");
 
         /// <summary>
         /// Records of the download model; deleted ones (status 0) only when all is set.
         /// </summary>
         static IEnumerable<JObject> Downloads(JObject site, bool all)
         {
-            return List(site, "content").Where(r => ((string)r["model"] ?? "download") == "download" && (all || (int?)r["status"] != 0));
+            return Catalogue.List(site, "content").Where(r => ((string)r["model"] ?? "download") == "download" && (all || (int?)r["status"] != 0));
         }
 
         /// <summary>
@@ -166,16 +169,11 @@ namespace WebStandIn
                 && (P("keys").Length == 0 || ((string)r["keywords"] ?? "").Contains(P("keys")))
                 && (P("package").Length == 0 || (string)r["package"] == P("package"))
                 && (P("md5").Length == 0 || (string)r["md5"] == P("md5"))
-                && (P("contentlen").Length == 0 || Regex.Replace((string)r["content"] ?? "", "<[^>]*>", "").Length < Num(P("contentlen")))
+                && (P("contentlen").Length == 0 || Regex.Replace((string)r["content"] ?? "", "<[^>]*>", "").Length < P("contentlen").ToInt64())
                 && (P("is_auto_update") != "1" || (int?)r["is_auto_update"] == 1)
                 && (P("typelist").Length == 0 || P("typelist").Split(',').Contains((string)r["catid"]))
-                && InTime(r, P("isrealtime") == "1" ? "real_updatetime" : "updatetime", Num(P("starttime")), Num(P("endtime"))));
-            return P("size").Length > 0 ? list.Take((int)Num(P("size"))) : list;
-        }
-
-        static long Num(string text)
-        {
-            return long.TryParse(text, out long v) ? v : 0;
+                && InTime(r, P("isrealtime") == "1" ? "real_updatetime" : "updatetime", P("starttime").ToInt64(), P("endtime").ToInt64()));
+            return P("size").Length > 0 ? list.Take((int)P("size").ToInt64()) : list;
         }
 
         /// <summary>
@@ -231,7 +229,7 @@ namespace WebStandIn
 
         static string Itunes(JObject r)
         {
-            return (r["downaddress"] as JArray ?? new JArray()).Select(d => (string)d["itunes_url"]).FirstOrDefault(u => !string.IsNullOrEmpty(u)) ?? "";
+            return Catalogue.List(r, "downaddress").Select(d => (string)d["itunes_url"]).FirstOrDefault(u => !string.IsNullOrEmpty(u)) ?? "";
         }
 
         static bool Ours(JObject site, string url)

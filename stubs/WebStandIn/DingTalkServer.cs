@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using ryCommon;
 
 namespace WebStandIn
 {
@@ -35,18 +36,18 @@ namespace WebStandIn
             JObject body = r.Json;
             if (r.Path == "/topapi/v2/department/listsub")
             {
-                int parent = (int?)body["dept_id"] ?? (r.Query["dept_id"] is string d ? int.Parse(d) : 1);
-                return Ok(new JArray(List(staff, "departments").Where(x => (int)x["parent_id"] == parent)));
+                int parent = (int?)body["dept_id"] ?? r.Query["dept_id"].ToInt(1);
+                return Ok(new JArray(Catalogue.List(staff, "departments").Where(x => (int)x["parent_id"] == parent)));
             }
             if (r.Path == "/topapi/v2/user/list")
             {
                 int cursor = (int?)body["cursor"] ?? 0, size = (int?)body["size"] ?? 100;
-                var users = List(staff, "users").Where(u => (int)u["dept_id"] == (int?)body["dept_id"]).ToList();
+                var users = Catalogue.List(staff, "users").Where(u => (int)u["dept_id"] == (int?)body["dept_id"]).ToList();
                 var page = users.Skip(cursor).Take(size).Select(u =>
                 {
                     var o = new JObject(u.Properties().Where(p => p.Name != "dept_id" && p.Name != "hired_date"));
                     o["dept_id_list"] = new JArray(u["dept_id"]);
-                    o["hired_date"] = (long)(Day((string)u["hired_date"]).ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+                    o["hired_date"] = Day((string)u["hired_date"]).ToJsTime();
                     return o;
                 });
                 return Ok(new JObject { { "has_more", cursor + size < users.Count }, { "next_cursor", cursor + size }, { "list", new JArray(page) } });
@@ -54,7 +55,7 @@ namespace WebStandIn
             if (r.Path == "/topapi/attendance/getcolumnval")
             {
                 DateTime from = DateTime.Parse((string)body["from_date"], CultureInfo.InvariantCulture), to = DateTime.Parse((string)body["to_date"], CultureInfo.InvariantCulture);
-                var days = List(staff, "attendance").Where(a => (string)a["userid"] == (string)body["userid"] && Day((string)a["date"]) >= from && Day((string)a["date"]) <= to).ToList();
+                var days = Catalogue.List(staff, "attendance").Where(a => (string)a["userid"] == (string)body["userid"] && Day((string)a["date"]) >= from && Day((string)a["date"]) <= to).ToList();
                 var columns = ((string)body["column_id_list"] ?? "").Split(',').Select(id => new JObject
                 {
                     { "column_vo", new JObject { { "id", long.Parse(id) } } },
@@ -65,7 +66,6 @@ namespace WebStandIn
             return null;
         }
 
-        private static IEnumerable<JObject> List(JObject staff, string name) => (staff[name] as JArray ?? new JArray()).OfType<JObject>();
         private static DateTime Day(string date) => DateTime.Parse(date, CultureInfo.InvariantCulture);
         private static Response Ok(JToken result) => Response.Json(new JObject { { "errcode", 0 }, { "errmsg", "ok" }, { "result", result } });
     }

@@ -1,6 +1,6 @@
 // Stand-in for the files that HtRes.CheckError loads from the company's and other sites (catalogue.json's
 // cms.files): images, drawn as PNG at the width and height given; download files, answered to HEAD and GET
-// with their Content-Length; download links that redirect ("redirect").
+// with their Content-Length.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -14,18 +14,15 @@ namespace WebStandIn
     {
         static IEnumerable<JObject> Files => ((JArray)Catalogue.Data["cms"]["files"]).Cast<JObject>();
 
-        static System.Uri FileUri(JObject f) => new System.Uri((string)f["url"]);
-
         public bool Serves(string host, int port)
         {
-            return Files.Any(f => FileUri(f).Host == host);
+            return Catalogue.WithUrl(Files, host).Any();
         }
 
         public Response Handle(Request request)
         {
-            var file = Files.FirstOrDefault(f => FileUri(f).Host == request.Host && FileUri(f).AbsolutePath == request.Path);
+            var file = Catalogue.WithUrl(Files, request.Host, request.Path).FirstOrDefault();
             if (file == null) return null;
-            if (file["redirect"] != null) return Response.Redirect((string)file["redirect"]);
             if (file["size"] != null) return new Response { ContentType = "application/octet-stream", Body = new byte[(long)file["size"]] };
             using (var bmp = new Bitmap((int)file["width"], (int)file["height"]))
             using (var g = Graphics.FromImage(bmp))

@@ -15,6 +15,7 @@ using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
@@ -27,7 +28,6 @@ namespace WebStandIn
     public class Request
     {
         public string Method = "GET";
-        public string Scheme = "http";
         /// <summary>
         /// Host name without port, lower case.
         /// </summary>
@@ -40,6 +40,24 @@ namespace WebStandIn
         public NameValueCollection Query = new NameValueCollection();
         public NameValueCollection Headers = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
         public string Body = "";
+
+        /// <summary>
+        /// A request for target (path and query) on host:port with "Name: value" header lines. Repeated '/'
+        /// in the path are taken as one, as web servers take them.
+        /// </summary>
+        public static Request Create(string method, string host, int port, string target, IEnumerable<string> headerLines)
+        {
+            var request = new Request { Method = method, Host = host.ToLowerInvariant(), Port = port };
+            foreach (string line in headerLines)
+            {
+                int c = line.IndexOf(':');
+                if (c > 0) request.Headers[line.Substring(0, c).Trim()] = line.Substring(c + 1).Trim();
+            }
+            int q = target.IndexOf('?');
+            request.Path = Regex.Replace(q >= 0 ? target.Substring(0, q) : target, "/{2,}", "/");
+            request.Query = HttpUtility.ParseQueryString(q >= 0 ? target.Substring(q + 1) : "");
+            return request;
+        }
 
         /// <summary>
         /// The body read as a url-encoded form.
@@ -79,13 +97,6 @@ namespace WebStandIn
         {
             return Text("<html><body><h1>404 Not Found</h1></body></html>", status: 404);
         }
-
-        public static Response Redirect(string location)
-        {
-            var r = Text("", status: 302);
-            r.Headers["Location"] = location;
-            return r;
-        }
     }
 
     /// <summary>
@@ -111,11 +122,27 @@ namespace WebStandIn
         public static readonly JObject Data = JObject.Parse(File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalogue.json")));
 
         /// <summary>
-        /// The array under name; empty when missing.
+        /// The objects of the array under name in owner; none when it is missing.
         /// </summary>
-        public static JArray List(string name)
+        public static IEnumerable<JObject> List(JToken owner, string name)
         {
-            return Data[name] as JArray ?? new JArray();
+            return (owner[name] as JArray ?? new JArray()).OfType<JObject>();
+        }
+
+        /// <summary>
+        /// The objects of the catalogue's array under name; none when it is missing.
+        /// </summary>
+        public static IEnumerable<JObject> List(string name)
+        {
+            return List(Data, name);
+        }
+
+        /// <summary>
+        /// The records whose "url" is on host and, when path is given, at that path.
+        /// </summary>
+        public static IEnumerable<JObject> WithUrl(IEnumerable<JObject> records, string host, string path = null)
+        {
+            return records.Where(r => Uri.TryCreate((string)r["url"], UriKind.Absolute, out Uri u) && u.Host == host && (path == null || u.AbsolutePath == path));
         }
     }
 
@@ -171,7 +198,7 @@ namespace WebStandIn
                         ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
                         string[] inner = ReadHead(ssl);
                         if (inner == null) return;
-                        Answer(ssl, inner, "https", target[0], target.Length > 1 ? int.Parse(target[1]) : 443);
+                        Answer(ssl, inner, target[0], target.Length > 1 ? int.Parse(target[1]) : 443);
                         ssl.Flush();
                         return;
                     }
@@ -179,11 +206,11 @@ namespace WebStandIn
                     {
                         var uri = new Uri(first[1]);
                         head[0] = first[0] + " " + uri.PathAndQuery + " " + first[2];
-                        Answer(stream, head, "http", uri.Host, uri.Port);
+                        Answer(stream, head, uri.Host, uri.Port);
                     }
                     else
                     {
-                        Answer(stream, head, "http", "127.0.0.1", localPort);
+                        Answer(stream, head, "127.0.0.1", localPort);
                     }
                 }
                 catch (Exception ex)
@@ -193,19 +220,10 @@ namespace WebStandIn
             }
         }
 
-        private static void Answer(Stream stream, string[] head, string scheme, string host, int port)
+        private static void Answer(Stream stream, string[] head, string host, int port)
         {
             string[] first = head[0].Split(' ');
-            var request = new Request { Method = first[0], Scheme = scheme, Host = host.ToLowerInvariant(), Port = port };
-            for (int i = 1; i < head.Length; i++)
-            {
-                int c = head[i].IndexOf(':');
-                if (c > 0) request.Headers[head[i].Substring(0, c).Trim()] = head[i].Substring(c + 1).Trim();
-            }
-            string target = first[1];
-            int q = target.IndexOf('?');
-            request.Path = q >= 0 ? target.Substring(0, q) : target;
-            request.Query = HttpUtility.ParseQueryString(q >= 0 ? target.Substring(q + 1) : "");
+            var request = Request.Create(first[0], host, port, first[1], head.Skip(1));
             int length = int.TryParse(request.Headers["Content-Length"], out int l) ? l : 0;
             byte[] body = new byte[length];
             for (int read = 0; read < length;)

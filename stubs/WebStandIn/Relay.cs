@@ -1,8 +1,8 @@
 // Stand-in for the company's fetch relays: "/gotourl?url=" and "/gotourl2?url=" on the file server
 // (Static_Config.WinServerSite) and "getHtml.php" on relay.example. They fetch the URL they are given
-// through the stand-in's own handlers.
+// through the stand-in's own handlers; a URL that does not parse gives getHtml.php's "False" and the
+// gotourl relays' 400.
 using System;
-using System.Web;
 using Newtonsoft.Json.Linq;
 
 namespace WebStandIn
@@ -18,38 +18,26 @@ namespace WebStandIn
         {
             if (request.Path == "/gotourl" || request.Path == "/gotourl2")
             {
-                return Fetch(request.Query["url"], "");
+                return Fetch(request.Query["url"], "") ?? Response.Text("<html><body><h1>400 Bad Request</h1></body></html>", status: 400);
             }
             if (request.Path == "/getHtml.php")
             {
                 var form = request.Form;
                 Response r = Fetch(form["url"], form["headers"] ?? "");
-                if (r.Status == 0) return Response.Text("False");
+                if (r == null) return Response.Text("False");
                 return Response.Json(new JObject { { "html", System.Text.Encoding.UTF8.GetString(r.Body) }, { "http_code", r.Status } });
             }
             return null;
         }
 
         /// <summary>
-        /// GET url from the handler of its host; headers are "Name:value" lines sent with it.
+        /// GET url from the handler of its host; headers are "Name:value" lines sent with it. Null when url
+        /// does not parse as an absolute URL.
         /// </summary>
         public static Response Fetch(string url, string headers)
         {
-            if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri)) return new Response { Status = 0 };
-            var inner = new Request
-            {
-                Scheme = uri.Scheme,
-                Host = uri.Host.ToLowerInvariant(),
-                Port = uri.Port,
-                Path = uri.AbsolutePath,
-                Query = HttpUtility.ParseQueryString(uri.Query),
-            };
-            foreach (string line in headers.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                int c = line.IndexOf(':');
-                if (c > 0) inner.Headers[line.Substring(0, c).Trim()] = line.Substring(c + 1).Trim();
-            }
-            return Program.Dispatch(inner);
+            if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri)) return null;
+            return Program.Dispatch(Request.Create("GET", uri.Host, uri.Port, uri.PathAndQuery, headers.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)));
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
+using ryCommon;
 
 namespace WebStandIn
 {
@@ -31,23 +32,21 @@ namespace WebStandIn
             switch (request.Host + request.Path)
             {
                 case "www.baidu.com/s":
-                    if (q["tn"] == "json") return Search(q["wd"], Int(q["pn"], 0), Math.Min(Int(q["rn"], 10), 50), BaiduJson, "application/json; charset=utf-8");
-                    return Search(q["wd"], Int(q["pn"], 0), Math.Min(Int(q["rn"], 10), 50), BaiduHtml);
+                    if (q["tn"] == "json") return Search(q["wd"], q["pn"].ToInt(0), Math.Min(q["rn"].ToInt(10), 50), BaiduJson, "application/json; charset=utf-8");
+                    return Search(q["wd"], q["pn"].ToInt(0), Math.Min(q["rn"].ToInt(10), 50), BaiduHtml);
                 case "m.baidu.com/s":
-                    return Search(q["word"], Int(q["pn"], 0), 10, MBaidu);
+                    return Search(q["word"], q["pn"].ToInt(0), 10, MBaidu);
                 case "wap.sogou.com/web/searchList.jsp":
-                    return Search(q["keyword"], (Int(q["p"], 1) - 1) * 10, 10, Sogou);
+                    return Search(q["keyword"], (q["p"].ToInt(1) - 1) * 10, 10, Sogou);
                 case "m.sm.cn/s":
-                    return Search(q["q"], (Int(q["page"], 1) - 1) * 10, 10, Shenma);
+                    return Search(q["q"], (q["page"].ToInt(1) - 1) * 10, 10, Shenma);
                 case "m.toutiao.com/search":
-                    return Search(q["keyword"], Int(q["offset"], 0), 10, Toutiao);
+                    return Search(q["keyword"], q["offset"].ToInt(0), 10, Toutiao);
                 case "www.so.com/s":
-                    return Search(q["q"], (Int(q["pn"], 1) - 1) * 10, 10, So360);
+                    return Search(q["q"], (q["pn"].ToInt(1) - 1) * 10, 10, So360);
             }
             return null;
         }
-
-        private static int Int(string s, int def) => int.TryParse(s, out int v) ? v : def;
 
         private static Response Search(string word, int start, int size, Render render, string contentType = "text/html; charset=utf-8")
         {

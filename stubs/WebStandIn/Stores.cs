@@ -21,7 +21,7 @@ namespace WebStandIn
     /// </summary>
     public static class Apps
     {
-        public static IEnumerable<JObject> All => Catalogue.List("apps").OfType<JObject>();
+        public static IEnumerable<JObject> All => Catalogue.List("apps");
 
         /// <summary>
         /// A store search: the apps whose name holds the keyword (any case) or whose package it is,
@@ -42,7 +42,7 @@ namespace WebStandIn
             return All.FirstOrDefault(a => (value ?? "").Length > 0 && S(a, field) == value);
         }
 
-        public static string S(JObject a, string field) => (string)a[field] ?? "";
+        public static string S(JObject a, string field) => a.GetJsonValue(field);
         public static long Size(JObject a) => (long)a["size"];
         /// <summary>
         /// The size as pages print it, e.g. "60 MB".
@@ -157,9 +157,10 @@ namespace WebStandIn
                 string code = (r.Headers["Interface-Code"] ?? "").Split('_')[0];
                 lock (codes) if (!codes.Contains(code)) return Response.Text("{\"error\":\"invalid interface code\"}", "application/json", 403);
                 string uri = r.Query["uri"] ?? "";
-                var found = uri.StartsWith("searchApp|") ? Find(uri.Substring(10)) : new List<JObject>();
+                string keyword = uri.StartsWith("searchApp|") ? uri.Substring(10) : "";
+                var found = Find(keyword);
                 // A best-match card for the exact name, then the result list, as the site's tab shows them.
-                var cards = new[] { found.Where(a => S(a, "name") == uri.Substring(10)), found }.Select(l => new JObject { { "layoutId", 1 }, { "dataList", new JArray(l.Select(a => new JObject
+                var cards = new[] { found.Where(a => S(a, "name") == keyword), found }.Select(l => new JObject { { "layoutId", 1 }, { "dataList", new JArray(l.Select(a => new JObject
                 {
                     { "appid", AppId(a) }, { "name", S(a, "name") }, { "package", S(a, "package") }, { "appVersionName", S(a, "version") },
                     { "icon", S(a, "icon") }, { "size", Size(a) },
@@ -211,7 +212,7 @@ namespace WebStandIn
         {
             if (r.Path == "/h5appstore/search/result-list")
             {
-                var list = new JArray(Find(r.Query["key"]).Take(r.Query["apps_per_page"] is string n ? int.Parse(n) : 20).Select(Item));
+                var list = new JArray(Find(r.Query["key"]).Take(r.Query["apps_per_page"].ToInt(20)).Select(Item));
                 return Response.Json(new JObject { { "code", 0 }, { "data", new JObject { { "appSearchResponse", new JObject { { "value", list } } } } } });
             }
             if (!r.Path.StartsWith("/detail/")) return null;

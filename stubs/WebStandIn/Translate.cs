@@ -50,7 +50,7 @@ namespace WebStandIn
             {
                 if (f["appid"] != BaiduId) return Response.Json(new JObject { { "error_code", "52003" }, { "error_msg", "UNAUTHORIZED USER" } });
                 if (f["sign"] != rySafe.MD5Sha1.GetMD5(f["appid"] + q + f["salt"] + BaiduSecret)) return Response.Json(new JObject { { "error_code", "54001" }, { "error_msg", "Invalid Sign" } });
-                var results = lines.Select(l => new JObject { { "src", l }, { "dst", To(l, f["from"] == "auto" ? "auto" : f["from"], "zh-CN") } });
+                var results = lines.Select(l => new JObject { { "src", l }, { "dst", To(l, f["from"], "zh-CN") } });
                 return Response.Json(new JObject { { "from", Detect(q) }, { "to", f["to"] }, { "trans_result", new JArray(results) } });
             }
             return null;
