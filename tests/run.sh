@@ -24,7 +24,8 @@ fi
 
 # Inside the namespace: MariaDB with its own data folder on 127.0.0.1:3306.
 db=$(mktemp -d)
-mariadb-install-db --user=root --datadir="$db/data" --auth-root-authentication-method=normal >/dev/null
+mariadb-install-db --user=root --datadir="$db/data" --auth-root-authentication-method=normal >/dev/null 2>"$db/install.log" ||
+    { cat "$db/install.log" >&2; exit 1; }
 mariadbd --user=root --datadir="$db/data" --socket="$db/sock" --pid-file="$db/pid" --port=3306 \
     --bind-address=127.0.0.1 --skip-name-resolve --log-error="$db/err.log" 2>/dev/null &
 dbpid=$!
