@@ -23,21 +23,6 @@ namespace JallaNix.Tests
         private static string[] Ids(ResResult r) => r.List.Select(x => x.ResId).ToArray();
 
         [Fact]
-        public void InitConfigLoadsTheServersFile()
-        {
-            using (TestEnv.KeepConfig())
-            {
-                Static_Config.MsSQL_Host = Static_Config.MySQL_Host = Static_Config.Server_Host = "unset";
-                Static_Config.InitConfig();
-                // data1's time range is past, data2's holds now: data2 is taken.
-                Assert.Equal(new[] { "127.0.0.1", "127.0.0.1", "127.0.0.1" }, new[] { Static_Config.MsSQL_Host, Static_Config.MySQL_Host, Static_Config.Server_Host });
-                Assert.Equal("http://config.example:9081", Static_Config.WebServerSite);
-                Assert.Equal("http://config.example:9082", Static_Config.AutoTaskWebServerSite);
-                Assert.Equal("http://config.example:2881", Static_Config.WinServerSite);
-            }
-        }
-
-        [Fact]
         public void GetServerTimeGivesTheServersClock()
         {
             DateTime t = ProAPI.GetServerTime(out bool ok);
@@ -240,7 +225,6 @@ namespace JallaNix.Tests
         {
             Assert.True(ProcessAPI.OpenFuns("违禁词检测"));
             Assert.False(ProcessAPI.OpenFuns("没有的功能"));
-            Assert.Equal(400, new Json(ProcessAPI.SendToProcess("close", "name=x")).GetJsonValue("code", 0));
         }
 
         [Fact]

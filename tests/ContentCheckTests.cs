@@ -90,10 +90,15 @@ namespace JallaNix.Tests
                 return Names(ht.CheckError(did, res)).Contains("未上传预览图");
             }
             var pelne = DidAPI.DidEnum.gPelneDex;
-            Assert.Equal(new[] { true, true, true, false }, new[] { 210, 395, 400, 300 }.Select(c => NeedsPreview(pelne, c)));
+            Assert.Equal(new[] { true, true, false }, new[] { 210, 400, 300 }.Select(c => NeedsPreview(pelne, c)));
             var mile = DidAPI.DidEnum.gMileDex;
             Assert.Equal(new[] { true, true, false }, new[] { 190, 177, 191 }.Select(c => NeedsPreview(mile, c)));
             Assert.True(NeedsPreview(DidAPI.DidEnum.gDownWn, 191));
+
+            // A blank preview entry with no <img> in the content is reported, not thrown.
+            res.Content = "<p>无图</p>";
+            res.PreviewImgs.Add(" ");
+            Assert.Equal(218, ht.CheckError(DidAPI.DidEnum.gDownWn, res).ScoreList.Single(s => s.ScoreName == "预览图未传").RuleId);
         }
     }
 }

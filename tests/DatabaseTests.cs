@@ -140,6 +140,8 @@ namespace JallaNix.Tests
             Assert.Equal("www.a.com,www.b.com", wild.MatchText);
             Assert.Equal(new[] { 51, 61 }, wild.MatchList.Select(m => m.Pos));
             Assert.False(BadWord.HaveBadWordListPro(0, "禁止赌博 www.good.com", 1, true).Match);
+            // A real hit stays found when a white-listed one follows it.
+            Assert.Equal(new[] { "赌博", "www.*.com" }, Words(0, "网上赌博 禁止赌博 www.a.com www.good.com", 1));
 
             // No server: code -1000 with the provider's error.
             Static_Config.MySQL_Host = "127.0.0.2";

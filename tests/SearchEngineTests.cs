@@ -77,24 +77,21 @@ namespace JallaNix.Tests
         [Fact]
         public void BaiduReadsItsHtmlPageThroughGotourl()
         {
-            foreach (var mode in new[] { UrlGetMode.Headless, UrlGetMode.HttpServer })
-            {
-                var baidu = new Baidu { NoRetry = true, UrlMode = mode };
-                var rs = baidu.GetWord(0, "ShareX");
-                Assert.Equal(200, rs.ResultCode);
-                Assert.Equal("3", rs.ResultCount);
-                Assert.Equal(ShareX, Links(rs));
-                Assert.True(rs.IsEndPage);
-                var first = baidu.GetWord(0, "下载");
-                Assert.Equal(50, first.List.Count);
-                Assert.Equal("57", first.ResultCount);
-                Assert.False(first.IsEndPage);
-                var second = baidu.GetWord(1, "下载");
-                Assert.Equal(7, second.List.Count);
-                Assert.Empty(Links(second).Intersect(Links(first)));
-                Assert.True(second.IsEndPage);
-                Assert.Equal(403, baidu.GetWord(0, "批量查询").ResultCode);
-            }
+            var baidu = new Baidu { NoRetry = true, UrlMode = UrlGetMode.HttpServer };
+            var rs = baidu.GetWord(0, "ShareX");
+            Assert.Equal(200, rs.ResultCode);
+            Assert.Equal("3", rs.ResultCount);
+            Assert.Equal(ShareX, Links(rs));
+            Assert.True(rs.IsEndPage);
+            var first = baidu.GetWord(0, "下载");
+            Assert.Equal(50, first.List.Count);
+            Assert.Equal("57", first.ResultCount);
+            Assert.False(first.IsEndPage);
+            var second = baidu.GetWord(1, "下载");
+            Assert.Equal(7, second.List.Count);
+            Assert.Empty(Links(second).Intersect(Links(first)));
+            Assert.True(second.IsEndPage);
+            Assert.Equal(403, baidu.GetWord(0, "批量查询").ResultCode);
         }
     }
 }

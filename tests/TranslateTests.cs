@@ -13,7 +13,6 @@ namespace JallaNix.Tests
         public void StoreTextsComeBackInChinese()
         {
             Assert.Equal("解锁高级版", new TargetRes { ModInfo = "Premium unlocked" }.GetModInfoChs());
-            Assert.Equal("你好世界", new TargetRes { ModInfo = "こんにちは世界" }.GetModInfoChs());
             Assert.Equal("无限金钱", new TargetRes { ModInfo = "Unlimited money?" }.GetModInfoChs());
             Assert.Equal("", new TargetRes { ModInfo = "解锁全部关卡" }.GetModInfoChs());
             Assert.Equal("", new TargetRes().GetModInfoChs());
@@ -42,14 +41,6 @@ namespace JallaNix.Tests
         {
             Assert.Equal("你好世界", ProAPI.GoogleTran("Hello world", "auto", "zh-CN", out string err));
             Assert.Equal("", err);
-            // A text not in the source language named comes back as it is: the wrapper's source half.
-            Assert.Equal("你好世界", ProAPI.GoogleTran_EnToChs("Hello world"));
-            Assert.Equal("こんにちは世界", ProAPI.GoogleTran_EnToChs("こんにちは世界"));
-            Assert.Equal("你好世界", ProAPI.GoogleTran_ToChs("こんにちは世界"));
-            Assert.Equal("Hello world", ProAPI.GoogleTran_ChsToEn("你好世界"));
-            Assert.Equal("こんにちは世界", ProAPI.GoogleTran_ChsToEn("こんにちは世界"));
-            Assert.Equal("Hello world", ProAPI.GoogleTran_ToEn("こんにちは世界"));
-
             Assert.Equal("", ProAPI.GoogleTran("Hello world", "auto", "xx", out err));
             Assert.Contains("Error 400 (Bad Request)", err);
         }

@@ -33,7 +33,10 @@ namespace ryCommon
         {
             try
             {
-                System.Diagnostics.Process.Start(url);
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    System.Diagnostics.Process.Start("xdg-open", "\"" + url.Replace("\"", "%22") + "\"");
+                else
+                    System.Diagnostics.Process.Start(url);
             }
             catch
             {

@@ -202,8 +202,7 @@ namespace JallaNix.API
                                                 }
                                             }
                                             // A whitelisted hit is not recorded. The search moves
-                                            // on to the next regex match, and the flag stays
-                                            // cleared unless a later match sets it again.
+                                            // on to the next regex match; hits kept before it stay.
                                             if (ifwhite)
                                             {
                                                 b_findbad = false;
@@ -387,6 +386,7 @@ namespace JallaNix.API
                             // One result object is added for each banned word line that hit, not
                             // for each database row. Its MatchText lists the distinct matched
                             // texts, joined with commas.
+                            b_findbad = match_ret.Count > 0;
                             if (b_findbad==true)
                             {
                                 cnt++;

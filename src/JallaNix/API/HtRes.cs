@@ -534,7 +534,7 @@ namespace JallaNix.API
 
                     if (arr.Count > 0)
                     {
-                        JObject errInfo = new JObject { { "errType", "img" }, { "msg", "预览图未传" }, { "imgcount", img_nodes.Count }, { "datas", arr } };
+                        JObject errInfo = new JObject { { "errType", "img" }, { "msg", "预览图未传" }, { "imgcount", res.PreviewImgs.Count }, { "datas", arr } };
                         re.ScoreList.Add(new ScoreInfo() { Title = "图片问题", ScoreJson = errInfo.ToString(), ScoreName = "预览图未传", RuleId = 218 });
                     }
                     if (arr_img_limit_size.Count > 0)
