@@ -128,7 +128,7 @@ namespace JallaNix.Tests
             // English words match whole words only (case ignored, a digit is a boundary); other
             // words match inside words; white-listed text around a hit clears it; a "*" rule is a
             // case-sensitive lazy pattern with its other characters taken literally.
-            BadRow(-1, "ass", engWord: 1);
+            int ass = BadRow(-1, "ass", engWord: 1);
             BadRow(-1, "cat");
             BadRow(-1, "赌博", white: "禁止赌博\r\n");
             BadRow(-1, "www.*.com", white: "www.good.com");
@@ -141,7 +141,8 @@ namespace JallaNix.Tests
             Assert.Equal(new[] { 51, 61 }, wild.MatchList.Select(m => m.Pos));
             Assert.False(BadWord.HaveBadWordListPro(0, "禁止赌博 www.good.com", 1, true).Match);
             // A real hit stays found when a white-listed one follows it.
-            Assert.Equal(new[] { "赌博", "www.*.com" }, Words(0, "网上赌博 禁止赌博 www.a.com www.good.com", 1));
+            TestEnv.Sql("Process_MySQLCon", "update dids_badwords set IsEngWord=0,WhiteList=@p1 where id=@p0", ass, "class\r\npassword");
+            Assert.Equal(new[] { "ass" }, Words(1, "kick ass in first class", 1));
 
             // No server: code -1000 with the provider's error.
             Static_Config.MySQL_Host = "127.0.0.2";
