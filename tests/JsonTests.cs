@@ -18,6 +18,15 @@ namespace JallaNix.Tests
         }
 
         [Fact]
+        public void SetJsonValueKeepsADecimalANumber()
+        {
+            var js = new Json("{\"price\":1}");
+            js.SetJsonValue("price", 1.50m);
+            Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Float, js.jo["price"].Type);
+            Assert.Equal(1.50m, js.GetJsonValue("price", 0m));
+        }
+
+        [Fact]
         public void LooseAndEmptyReplies()
         {
             // Script expressions in a loose reply are rewritten before the second parse.

@@ -319,15 +319,14 @@ namespace ryCommon
 
         public void SetJsonValue(string name, decimal defvalue)
         {
-            // A new key gets a numeric token, but an existing key is replaced by the decimal's
-            // text, so 1.50m becomes the string "1.50".
+            // A new key and an existing key both get a numeric token.
             if (jo[name] == null)
             {
                 Add(name, defvalue);
             }
             else
             {
-                jo[name] = defvalue.ToString();
+                jo[name] = defvalue;
             }
         }
 
