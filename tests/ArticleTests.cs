@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using JallaNix.AI;
 using ryc;
+using ryCommonDb;
 using Xunit;
 
 namespace JallaNix.Tests
@@ -77,6 +78,13 @@ namespace JallaNix.Tests
             Assert.Equal(new[] { "软件简介", "功能特点", "使用教程", "常见问题", "更新日志", "" }, list.Select(i => i.section_name));
             Assert.Equal(Enumerable.Repeat(PageA.url, 5).Concat(new[] { "" }), list.Select(i => i.url));
             Assert.Equal(string.Join("\r\n\r\n", list.Take(5).Select(i => i.section_name + "\r\n" + i.section_text)), text);
+
+            // Each call frees its connection, so later calls open no more of them.
+            int Connections() => TestEnv.Sql("Process_SQLCon", "select count(*) from information_schema.processlist where user='sa'").GetFirstRowCellValue();
+            int open = Connections();
+            SetMSSqlDb.GetArtice(Project, out list);
+            SetMSSqlDb.GetArtice(Project, out list);
+            Assert.Equal(open, Connections());
         }
     }
 }

@@ -190,6 +190,18 @@ namespace JallaNix.Tests
             Assert.Equal(("星辰远航", "", 220), (words.List.Single().Word, words.List[0].Url, words.List[0].PVCount));
             Assert.Equal(ErrorCode.NoAuth, tj.GetTj(SiteType.Tj3H3, TjType.Url, from, to, "16850001", "87G").ErrCode);
             Assert.Equal(new[] { 80 }, tj.GetTj(TjType.Url, from, "16850002", "3H3").List.Select(x => x.PVCount));
+
+            // An address that answers with the site's home page instead of the relay's JSON is an error.
+            string api = DidAPI.DefaultAPIUrl_g87G;
+            DidAPI.DefaultAPIUrl_g87G = api + "?";
+            try
+            {
+                Assert.Equal(ErrorCode.UnJson, tj.GetTj(TjType.Url, from, to, "16850001", "87G").ErrCode);
+            }
+            finally
+            {
+                DidAPI.DefaultAPIUrl_g87G = api;
+            }
         }
 
         [Fact]

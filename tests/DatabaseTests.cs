@@ -142,7 +142,7 @@ namespace JallaNix.Tests
             Assert.False(BadWord.HaveBadWordListPro(0, "禁止赌博 www.good.com", 1, true).Match);
             // A real hit stays found when a white-listed one follows it.
             TestEnv.Sql("Process_MySQLCon", "update dids_badwords set IsEngWord=0,WhiteList=@p1 where id=@p0", ass, "class\r\npassword");
-            Assert.Equal(new[] { "ass" }, Words(1, "kick ass in first class", 1));
+            Assert.Equal(new[] { "ass", "www.*.com" }, Words(1, "kick ass in first class at www.a.com, not www.good.com", 1));
 
             // No server: code -1000 with the provider's error.
             Static_Config.MySQL_Host = "127.0.0.2";

@@ -25,6 +25,10 @@ namespace JallaNix.Tests
             var kaoqin = ding.GetKaoqin("u1001", new DateTime(2024, 3, 1), new DateTime(2024, 3, 4, 23, 59, 59));
             Assert.Equal(1.5, kaoqin.WorkDays);
             Assert.Equal(2, kaoqin.ShouldAttendanceDays);
+
+            // The stand-in's tokens last the catalogue's expires_in (2 s): a used instance fetches a new one.
+            System.Threading.Thread.Sleep(2200);
+            Assert.Equal(2, ding.GetDidList().Count);
         }
     }
 }

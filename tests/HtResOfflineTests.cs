@@ -88,6 +88,8 @@ namespace JallaNix.Tests
             Assert.Equal(new[] { "[特色]标签后面的段落没有P标签", "[说明]标签前面的段落没有P标签" }, Datas(r, "排版错误").Select(d => (string)d["msg"]));
             Assert.Single(Datas(r, "外站未加nofollow"));
             Assert.Contains("内容长度小于等于300字", Names(Check("<p><b>短</b></p>")));
+            // Headings inside a wrapper: the checks still see what follows the first heading.
+            Assert.Contains("外站未加nofollow", Names(Check("<div><p><b>x</b>" + Long + "</p><h3>特色</h3><p><a href=\"https://other.example/\">外链</a></p></div>")));
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using JallaNix.API;
 using Xunit;
 
@@ -20,6 +23,16 @@ namespace JallaNix.Tests
                 File.WriteAllText(Path.Combine(dir, "ryProcessManager.exe"), "");
                 Assert.Equal(dir.Replace("/", "\\"), ProcessAPI.GetProcessPath());
             }
+        }
+
+        [Fact]
+        public void TheResolverAnswersNullForADllThatNoFolderHolds()
+        {
+            Assert.True(ProcessAPI.DllInitialization(false, "JallaNix.Tests"));
+            // Mono keeps the event's handlers in the AppDomain's field of the same name; the last is DllInitialization's.
+            var handlers = (ResolveEventHandler)typeof(AppDomain).GetField("AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
+            var resolve = (ResolveEventHandler)handlers.GetInvocationList().Last();
+            Assert.Null(resolve(AppDomain.CurrentDomain, new ResolveEventArgs("JallaNix.resources, Culture=fr", typeof(ProcessAPI).Assembly)));
         }
     }
 }

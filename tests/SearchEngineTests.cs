@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using JallaNix.SearchEngine;
 using JallaNix.SearchEngine.Engines;
 using JallaNix.SearchEngine.Types;
@@ -28,7 +30,7 @@ namespace JallaNix.Tests
         [Theory]
         [InlineData("Baidu", 50, "57", true, true)]
         [InlineData("MBaidu", 10, "", false, true)]
-        [InlineData("MSG", 10, "", false, false)]
+        [InlineData("MSG", 10, "", false, true)]
         [InlineData("MSM", 10, "", true, false)]
         [InlineData("MTT", 10, "", true, false)]
         [InlineData("PC360", 10, "", true, true)]
@@ -49,7 +51,10 @@ namespace JallaNix.Tests
             Assert.Equal(pageSize, first.List.Count);
             Assert.Equal(count, first.ResultCount);
             Assert.Equal(endPage, first.IsEndPage);
+            // The engines' debug copy of a page is one file, written over each time.
+            int files = Directory.GetFiles(Application.StartupPath).Length;
             var second = engine.GetWord(1, "下载");
+            Assert.Equal(files, Directory.GetFiles(Application.StartupPath).Length);
             if (pages)
             {
                 Assert.Equal(Math.Min(pageSize, 57 - pageSize), second.List.Count);

@@ -1,6 +1,6 @@
 // Stand-in for DingTalk's open API oapi.dingtalk.com as JallaNix.API.DingTalk calls it: gettoken,
 // topapi/v2/department/listsub, topapi/v2/user/list and topapi/attendance/getcolumnval, answered
-// from the catalogue's "staff" (app key and secret, departments, users, daily attendance columns).
+// from the catalogue's "staff" (app key and secret, token lifetime, departments, users, daily attendance columns).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,7 +12,7 @@ namespace WebStandIn
 {
     public class DingTalkServer : IHostHandler
     {
-        private static readonly HashSet<string> tokens = new HashSet<string>();
+        private static readonly Dictionary<string, DateTime> tokens = new Dictionary<string, DateTime>();
 
         public bool Serves(string host, int port) => host == "oapi.dingtalk.com";
 
@@ -26,12 +26,14 @@ namespace WebStandIn
                     return Response.Json(new JObject { { "errcode", 40089 }, { "errmsg", "不合法的appKey或appSecret" } });
                 }
                 string token = Guid.NewGuid().ToString("N");
-                lock (tokens) tokens.Add(token);
-                return Response.Json(new JObject { { "errcode", 0 }, { "errmsg", "ok" }, { "access_token", token }, { "expires_in", 7200 } });
+                int seconds = (int?)staff["expires_in"] ?? 7200;
+                lock (tokens) tokens.Add(token, DateTime.Now.AddSeconds(seconds));
+                return Response.Json(new JObject { { "errcode", 0 }, { "errmsg", "ok" }, { "access_token", token }, { "expires_in", seconds } });
             }
             lock (tokens)
             {
-                if (!tokens.Contains(r.Query["access_token"] ?? "")) return Response.Json(new JObject { { "errcode", 40014 }, { "errmsg", "不合法的access_token" } });
+                if (!tokens.TryGetValue(r.Query["access_token"] ?? "", out DateTime expires)) return Response.Json(new JObject { { "errcode", 40014 }, { "errmsg", "不合法的access_token" } });
+                if (expires < DateTime.Now) return Response.Json(new JObject { { "errcode", 42001 }, { "errmsg", "access_token超时" } });
             }
             JObject body = r.Json;
             if (r.Path == "/topapi/v2/department/listsub")

@@ -70,6 +70,7 @@ namespace JallaNix.AI
                 rs.AddField("addTime", System.DateTime.Now);//时间
                 db.CreateDb(rs);
             }
+            db.Free();
         }
     }
 }

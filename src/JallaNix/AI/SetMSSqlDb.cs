@@ -181,6 +181,7 @@ namespace JallaNix.AI
                 list.Add(GetSection("常见问题", 5, project_id, db, mydb, ref _text));
                 list.Add(GetSection("更新日志", 2, project_id, db, mydb, ref _text));
                 list.Add(GetSection("小编点评", 6, project_id, db, mydb, ref _text));
+                db.Free();
                 return _text;
             }
             return "";

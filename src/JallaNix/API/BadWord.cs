@@ -474,9 +474,8 @@ namespace JallaNix.API
                
                 JToken row = datas[i];
                 m_v.BadWord = row.GetJsonValue("badword", "");
-                // Result objects in datas are built without a "Match" key, so this reads the
-                // default false.
-                m_v.Match = row.GetJsonValue("Match", false);
+                // Result objects in datas are built without a "Match" key; each one is a hit.
+                m_v.Match = row.GetJsonValue("Match", true);
                 m_v.MatchText = row.GetJsonValue("MatchText", "");
                 m_v.Level = row.GetJsonValue("level", 1);
                 m_v.Des = row.GetJsonValue("desc", "");

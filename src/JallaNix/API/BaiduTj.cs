@@ -243,7 +243,7 @@ namespace JallaNix.API
                     String _code = jt_cl.ToString();
                     JToken jt_cl_msg = jo_cl.SelectToken("$['header']['failures'][0]['message']");
                     // jt_cl_msg is read without a null check; a failure entry without a message
-                    // throws, and the catch below swallows it.
+                    // throws, and the catch below returns it as UnJson.
                     AddLogs("【" + site_name + "】站点" + site_id + "-->[错误码" + _code + "]" + jt_cl_msg.ToString());
 
                     // Only code 88806 is retried, once. If it fails again it becomes NoAuth. Every
@@ -409,8 +409,10 @@ namespace JallaNix.API
             }
             catch (Exception ex)
             {
-                // Any exception, such as a non-JSON body, is only logged. The caller receives tr
-                // with whatever rows were already added and the default ErrCode.
+                // Any exception, such as a non-JSON body, is logged and returned as UnJson with
+                // whatever rows were already added.
+                tr.ErrCode = ErrorCode.UnJson;
+                tr.ErrMsg = "【" + site_name + "】站点" + site_id + "-->[出错]" + ex.Message;
                 AddLogs("【" + site_name + "】站点" + site_id + "-->[出错]" + ex.Message);
             }
             // This is also raised after a caught exception, though not on the early error returns

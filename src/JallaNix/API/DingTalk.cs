@@ -14,13 +14,15 @@ namespace JallaNix.API
     public class DingTalk
     {
         private string access_token { get; set; } = "";
+        private DateTime access_token_expires = DateTime.MinValue;
         /// <summary>
-        /// The token is cached per instance. A failed fetch returns an empty string and leaves any
-        /// earlier token unchanged, so the next call fetches again.
+        /// The token is cached per instance until the expires_in seconds of its reply have passed.
+        /// A failed fetch returns an empty string and leaves any earlier token unchanged, so the
+        /// next call fetches again.
         /// </summary>
         private string GetTokens(bool ForceUpdate = false)
         {
-            if (this.access_token.Length > 0 && !ForceUpdate)
+            if (this.access_token.Length > 0 && !ForceUpdate && DateTime.Now < this.access_token_expires)
                 return this.access_token;
             else
             {
@@ -30,6 +32,7 @@ namespace JallaNix.API
                 if (json.GetJsonValue("errcode", 0) == 0)
                 {
                     this.access_token = json.GetJsonValue("access_token");
+                    this.access_token_expires = DateTime.Now.AddSeconds(json.GetJsonValue("expires_in", 7200));
                     return this.access_token;
                 }
                 else
@@ -44,8 +47,6 @@ namespace JallaNix.API
         public List<Ding_Did_Info> GetDidList()
         {
             List<Ding_Did_Info> list = new List<Ding_Did_Info>();
-            // GetTokens(false) never refreshes a token that the server has rejected, so an expired
-            // token makes this return an empty list.
             HttpResult hr = web.Get("https://oapi.dingtalk.com/topapi/v2/department/listsub?access_token=" + this.GetTokens(false));
             Json json = new Json(hr.Html);
             // On any errcode other than 0, the caller receives an empty list with no error detail.

@@ -238,7 +238,7 @@ namespace JallaNix.API
 						{
 							Id = jo["id"]?.ToString(),
 							Name = jo["name"]?.ToString(),
-							Url = ConvertUrl(jo["url"]?.ToString()),
+							Url = ConvertUrl(jo["url"]?.ToString() ?? ""),
 							ChannelId = jo["cooper"].ToInt(),
 							CreateTime = jo["inputtime"].ToInt64(),
 							UpdateTime = jo["updatetime"].ToInt64(),
@@ -248,8 +248,8 @@ namespace JallaNix.API
 							DownToday = jo["down_today"].ToInt()
 						};
 						// soft_ids is a comma list such as "12,,34"; the empty pieces are skipped,
-						// so that example adds 12 and 34.
-						String[] softs = jo["soft_ids"]?.ToString().Split(',');
+						// so that example adds 12 and 34; a missing soft_ids adds none.
+						String[] softs = (jo["soft_ids"]?.ToString() ?? "").Split(',');
 						for (int i = 0; i < softs.Length; i++)
 						{
 							if (softs[i].Length == 0) continue;
@@ -304,8 +304,8 @@ namespace JallaNix.API
 				{
 					postdata += "&starttime=" + starttime.ToString() + "&endtime=" + endtime.ToString();
 				}
-				// Only the response body is kept here, so a failed request does not set ErrMsg or
-				// ErrCode; DataInt then stays at its default.
+				// Only the response body is kept here; a failed request or an error reply sets
+				// UnJson with the reply's msg, and DataInt stays at its default.
 				String result = Static_Config.web.Post(site.Trim('/') + "/index.php?m=content&c=api&a=getCooperDownHitsByTimeId", postdata).Html;
 				Json_KY jk = new Json_KY(result);
 				dr.Json = jk;
@@ -314,6 +314,7 @@ namespace JallaNix.API
 					// Falls back to 0 when down_hits is missing from the response data.
 					dr.DataInt = jk.GetData("down_hits", 0);
 				}
+				else { dr.ErrCode = ErrorCode.UnJson; dr.ErrMsg = jk.Msg; }
 			}
 			else { dr.ErrCode = ErrorCode.SiteUnSupport; }
 			return dr;

@@ -243,9 +243,8 @@ namespace JallaNix.API
                     {
 
                         string fistP = "";
-                        // get_node writes the collected inner HTML back into each element it
-                        // walks. Every later check reads htmlDoc after this call, so they see
-                        // those rewritten elements.
+                        // get_node collects the HTML before the heading into copies of the
+                        // elements it walks, so htmlDoc stays whole for the later checks.
                         fistP = get_node(null, node, ref htmlDoc);
                         HtmlAgilityPack.HtmlDocument hd = new HtmlAgilityPack.HtmlDocument();
                         hd.LoadHtml(fistP);
@@ -398,6 +397,7 @@ namespace JallaNix.API
                             {
                                 arr.Add(new JObject { { "errType", "img" }, { "errType2", "img_limit_size" }, { "img_url", url }, { "img_width", img.Width }, { "img_height", img.Height }, { "msg", "图片超宽" } });
                             }
+                            img.Dispose();
                         }
                     }
                 }
@@ -517,6 +517,7 @@ namespace JallaNix.API
                                             arr_img_limit_size.Add(new JObject { { "errType", "img" }, { "errType2", "img_limit_size" }, { "img_url", url }, { "img_width", img.Width }, { "img_height", img.Height }, { "msg", "图片超宽" } });
                                         }
                                     }
+                                    img.Dispose();
                                 }
                             }
                             if (IsNoOurUrl(url))
@@ -635,6 +636,7 @@ namespace JallaNix.API
                                 re.ScoreList.Add(new ScoreInfo() { Title = "地址错误", ScoreJson = errInfo.ToString(), ScoreName = "图标大小错误", RuleId = 217 });
                             }
                         }
+                        img.Dispose();
                     }
                     else
                     {
@@ -1056,8 +1058,9 @@ namespace JallaNix.API
                     {
                         if (node.HasChildNodes)
                         {
-                            node.InnerHtml = get_node(node.FirstChild, end_node, ref htmlDoc);
-                            out_html += node.OuterHtml;
+                            HtmlNode copy = node.CloneNode(false);
+                            copy.InnerHtml = get_node(node.FirstChild, end_node, ref htmlDoc);
+                            out_html += copy.OuterHtml;
                         }
                         else
                         {

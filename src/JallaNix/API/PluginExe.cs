@@ -44,8 +44,8 @@ namespace JallaNix.API
 			wndProcDelegate = new WndProcDelegate(this.WndProc);
 			mainHandle = form.Handle;
 			// Index -4 is GWL_WNDPROC. This swaps in the managed window procedure and keeps the
-			// old one so messages can be passed on.
-			oldWndFunc = SetWindowLong(mainHandle, (-4), this.wndProcDelegate);
+			// old one so messages can be passed on; a 64-bit process needs SetWindowLongPtr.
+			oldWndFunc = IntPtr.Size == 8 ? SetWindowLongPtr(mainHandle, (-4), this.wndProcDelegate) : SetWindowLong(mainHandle, (-4), this.wndProcDelegate);
 		}
 
 		/// <summary>
@@ -63,6 +63,8 @@ namespace JallaNix.API
 		readonly WndProcDelegate wndProcDelegate;//委托变量
 		[System.Runtime.InteropServices.DllImportAttribute("User32.dll", EntryPoint = "SetWindowLong", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true)]
 		extern static IntPtr SetWindowLong(IntPtr hWnd, Int32 nIndex, WndProcDelegate wndProcDelegate);
+		[System.Runtime.InteropServices.DllImportAttribute("User32.dll", EntryPoint = "SetWindowLongPtr", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true)]
+		extern static IntPtr SetWindowLongPtr(IntPtr hWnd, Int32 nIndex, WndProcDelegate wndProcDelegate);
 		IntPtr WndProc(IntPtr hWnd, Int32 msg, IntPtr wParam, IntPtr lParam)
 		{
 			Message window_msg = Message.Create(hWnd, msg, wParam, lParam);
@@ -98,9 +100,8 @@ namespace JallaNix.API
 									this.mainForm.WindowState = System.Windows.Forms.FormWindowState.Normal;
 								}
 								// The form is centred in the working area of the screen under the
-								// mouse. The position uses only the area's width and height, not
-								// its offset.
-								this.mainForm.Location = new System.Drawing.Point((fs.WorkingArea.Width - this.mainForm.Width) / 2,(fs.WorkingArea.Height - this.mainForm.Height) / 2);
+								// mouse.
+								this.mainForm.Location = new System.Drawing.Point(fs.WorkingArea.Left + (fs.WorkingArea.Width - this.mainForm.Width) / 2, fs.WorkingArea.Top + (fs.WorkingArea.Height - this.mainForm.Height) / 2);
 								ryCommon.RyForm.Show(this.mainForm);
 							}
 							OnShow?.Invoke(this.mainForm, new EventArgs());

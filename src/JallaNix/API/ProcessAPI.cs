@@ -85,6 +85,7 @@ namespace JallaNix.API
 					soft.SetValue("ProductName", v.ProductName);
 					soft.SetValue("path", path);
 					soft.SetValue("ver", v.ProductVersion);
+					soft.Close();
 					rk.Close();
 				}
 				catch (Exception ex)
@@ -113,13 +114,13 @@ namespace JallaNix.API
 						if(dllspath.Length>0)
 							return System.Reflection.Assembly.LoadFrom(dllspath);
 					}
-					// When no DLL is found, or on any error, the requesting assembly is returned
-					// instead of null.
-					return args.RequestingAssembly;
+					// When no DLL is found, or on any error, null lets other handlers or the
+					// runtime answer.
+					return null;
 				}
 				catch (Exception)
 				{
-					return args.RequestingAssembly;
+					return null;
 				}
 			};
 			return true;

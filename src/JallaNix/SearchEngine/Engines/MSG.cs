@@ -82,8 +82,9 @@ namespace JallaNix.SearchEngine.Engines
         /// <returns>搜索结果</returns>
         public SearchResult GetWord(int Page, string Word)
         {
-            // Only the keyword is sent, UTF-8 encoded; Page does not change the URL.
-            return Get(new Uri("https://wap.sogou.com/web/searchList.jsp?keyword=" + web.UrlEncode(Word, Encoding.UTF8)));
+            // The keyword is sent UTF-8 encoded. Page 0 leaves out p; any other zero-based Page is
+            // sent as p = Page + 1.
+            return Get(new Uri("https://wap.sogou.com/web/searchList.jsp?keyword=" + web.UrlEncode(Word, Encoding.UTF8) + (Page == 0 ? "" : "&p=" + (Page + 1).ToString())));
         }
         /// <summary>
         /// 根据给定URL进行搜索
