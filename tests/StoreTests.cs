@@ -14,12 +14,12 @@ namespace JallaNix.Tests
     {
         private class App
         {
-            public string Name, Pkg, Ver, Dev, Date, Icon, New, Mod;
+            public string Name, Near, Pkg, Ver, Dev, Date, Icon, New, Mod;
             public long Size;
         }
 
-        private static readonly App Spotify = new App { Name = "Spotify", Pkg = "com.spotify.music", Ver = "8.9.10.616", Size = 62914560, Dev = "Spotify AB", Date = "2024-02-03", Icon = "https://cdn.example/icon/spotify.png", New = "Bug fixes and performance improvements.", Mod = "Premium unlocked" };
-        private static readonly App Weixin = new App { Name = "微信", Pkg = "com.tencent.mm", Ver = "8.0.47", Size = 268435456, Dev = "深圳市腾讯计算机系统有限公司", Date = "2024-01-25", Icon = "https://cdn.example/icon/weixin.png", New = "修复了一些已知问题。", Mod = "" };
+        private static readonly App Spotify = new App { Name = "Spotify", Near = "Spotify Li", Pkg = "com.spotify.music", Ver = "8.9.10.616", Size = 62914560, Dev = "Spotify AB", Date = "2024-02-03", Icon = "https://cdn.example/icon/spotify.png", New = "Bug fixes and performance improvements.", Mod = "Premium unlocked" };
+        private static readonly App Weixin = new App { Name = "微信", Near = "微信读", Pkg = "com.tencent.mm", Ver = "8.0.47", Size = 268435456, Dev = "深圳市腾讯计算机系统有限公司", Date = "2024-01-25", Icon = "https://cdn.example/icon/weixin.png", New = "修复了一些已知问题。", Mod = "" };
 
         [Fact]
         public void FactoryPicksEachStore()
@@ -39,18 +39,19 @@ namespace JallaNix.Tests
         /// <summary>
         /// A program's way through a store: GetRes by name, the lists with and without only_samename for a
         /// name that two apps hold, the lookup by the package and the id the search gave (and by the
-        /// package alone where the store can), an unknown name, an unknown id. Fields name what each
-        /// result must give: pkg ver size icon dev date new mod down fname shots.
+        /// package alone where the store can), an unknown name, a part name whose only hit is another
+        /// app, an unknown id. Fields name what each result must give: pkg ver size icon dev date new
+        /// mod down fname shots.
         /// </summary>
         [Theory]
         [InlineData("appbao", 2, 1, "pkg ver size icon dev date fname", "pkg ver size icon dev date new fname", true, "没有搜索到应用")]
         [InlineData("9u", 2, 1, "pkg ver size icon down", "pkg ver size icon dev date new down", false, "404[Not Found]")]
         [InlineData("huawei", 2, 1, "pkg ver size icon down", "pkg ver size icon dev date new down shots", true, "没有找到完全匹配项")]
         [InlineData("vivo", 2, 1, "pkg ver size icon dev date down", "pkg ver size icon dev date new down shots", true, "没有找到完全匹配项")]
-        [InlineData("7723", 2, 2, "pkg ver size icon dev date down", "pkg ver size icon dev date down shots", false, "")]
+        [InlineData("7723", 2, 1, "pkg ver size icon dev date down", "pkg ver size icon dev date down shots", false, "")]
         [InlineData("3839app", 2, 1, "pkg ver size icon dev date down", "pkg ver size icon dev date new down shots", true, "没有找到完全匹配项")]
         [InlineData("wandoujia", 1, 1, "pkg ver size icon down", "pkg ver size icon dev date new down", false, "404[Not Found]")]
-        [InlineData("apkcombo", 2, 2, "pkg size icon dev", null, false, null)]
+        [InlineData("apkcombo", 2, 1, "pkg size icon dev", null, false, null)]
         [InlineData("liteapks", 2, 1, "ver size icon", "pkg ver size icon dev date new mod down", false, "404[Not Found]")]
         [InlineData("getmodsapk", 2, 1, "ver size icon", "pkg ver size icon dev date new mod down", false, "404[Not Found]")]
         [InlineData("gamekillerapp", 2, 1, "icon", "pkg ver size icon dev date new mod down", false, "404[Not Found]")]
@@ -68,6 +69,7 @@ namespace JallaNix.Tests
             TargetRes none = store.GetRes("NoSuchApp");
             Assert.False(none.IsOk);
             Assert.Equal("没有找到完全匹配项", none.StateMsg);
+            Assert.False(store.GetRes(app.Near).IsOk);
             if (lookupFields == null) return;
 
             Check(store.GetResByPkgName(app.Pkg, res.appId), app, lookupFields);

@@ -95,7 +95,7 @@ namespace WebStandIn
             if (r.Path == "/index.php" && r.Query["m"] == "search")
             {
                 return Page(Find(r.Query["w"]), a => "<a href=\"https://androeed.store/files/" + H(a, "slug") + ".html\"><img src=\"" + H(a, "icon") + "\">" +
-                    "<div class=\"title\">" + HttpUtility.HtmlEncode(ModTitle(a, "")) + "</div><div class=\"dopy\"><div class=\"version\">Version:" + H(a, "version") + "(" + (S(a, "modInfo").Length > 0 ? "MOD" : "Original") + ")</div>" +
+                    "<div class=\"title\">" + HttpUtility.HtmlEncode(ModTitle(a, " ")) + "</div><div class=\"dopy\"><div class=\"version\">Version:" + H(a, "version") + "(" + (S(a, "modInfo").Length > 0 ? "MOD" : "Original") + ")</div>" +
                     "<div class=\"date\">" + H(a, "updated") + "</div></div><div class=\"under_size\">" + SizeText(a) + "</div></a>", "<div id=\"res\">", "</div>");
             }
             if (r.Path.StartsWith("/download/"))
@@ -127,7 +127,7 @@ namespace WebStandIn
             {
                 // Each hit: the icon links to the page (list-item), the card shows title, version and size (app-item).
                 return Page(Find(r.Query["q"]), a => "<div class=\"card\"><a class=\"list-item\" href=\"" + Url(a) + "\"><img src=\"" + H(a, "icon") + "\"></a>" +
-                    "<a class=\"app-item\" title=\"" + HttpUtility.HtmlAttributeEncode(ModTitle(a, "")) + "\" href=\"" + Url(a) + "\"><img data-original=\"" + H(a, "icon") + "\">" +
+                    "<a class=\"app-item\" title=\"" + HttpUtility.HtmlAttributeEncode(ModTitle(a, " ")) + "\" href=\"" + Url(a) + "\"><img data-original=\"" + H(a, "icon") + "\">" +
                     "<div class=\"text-muted\"><span>" + H(a, "version") + "</span> • <span>MOD</span></div><div class=\"text-muted\"><span>" + H(a, "developer") + "</span> • <span>" + SizeText(a) + "</span></div></a></div>",
                     "<div class=\"game-list\">", "</div>");
             }

@@ -152,9 +152,12 @@ namespace Interface.TargetGet
                                 {
                                     targetRes.IsXApk = true;
                                 }
-                                // Entries without a title are dropped. only_samename is never
-                                // checked here, so the first entry comes from the site's own
-                                // ranking.
+                                // Entries without a title are dropped. With only_samename, only
+                                // titles that equal the keyword exactly are kept.
+                                if (only_samename && targetRes.ResName != keyword)
+                                {
+                                    continue;
+                                }
                                 if (targetRes.ResName.Length > 0)
                                 {
                                     targetResResult.List.Add(targetRes);
@@ -194,7 +197,7 @@ namespace Interface.TargetGet
             return GetResList(keyword, false);
         }
         /// <summary>
-        /// This returns the first search hit, which is not checked to match the keyword exactly.
+        /// This returns the first search hit whose title equals the keyword exactly.
         /// </summary>
         public TargetRes GetRes(string keyword)
         {

@@ -79,7 +79,7 @@ namespace Interface.TargetGet
                         int i2 = resname.IndexOf("]");
                         if (i1 > 0 && i1 < i2)
                         {
-                            resname = resname.Substring(0, i1);
+                            resname = resname.Substring(0, i1).TrimEnd();
                         }
                         if (only_samename)
                         {
@@ -90,7 +90,7 @@ namespace Interface.TargetGet
                         }
                         TargetRes v = new TargetRes();
 
-                        var url = web.ConvertUrl(nodes[i].GetAttr("//a", "href", "").Trim(), "https://androeed.cn/index.php?m=search&f=s&w=");
+                        var url = web.ConvertUrl(nodes[i].GetAttr("//a", "href", "").Trim(), "https://androeed.store/index.php?m=search&f=s&w=");
 
                         int ipos = url.LastIndexOf("/");
                         if (ipos > 0)

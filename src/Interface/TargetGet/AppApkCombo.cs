@@ -38,7 +38,9 @@ namespace Interface.TargetGet
 
 
             // The site is not requested directly here. The relay endpoint takes the real URL,
-            // encoded as its url query parameter.
+            // encoded as its url query parameter, and is asked without the proxy that a lookup
+            // on this shared client may have set.
+            web.ProxyIp = "";
             HttpResult response = web.Get(JallaNix.API.Static_Config.WinServerSite + "/gotourl2?url=" + web.UrlEncode(reqUrl));
             result.Html = response.Html;
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -91,6 +93,10 @@ namespace Interface.TargetGet
                             FileSize = RyFiles.GetFileSizeBySizeStr(item.GetAttr("//p[@class='info']//span[@class='description']//span[@class='ltr']", "", "")),
                             TargetUrl = web.ConvertUrl(item.GetAttributeValue("href", ""), reqUrl)
                         };
+                        if (only_samename && node.ResName != keyword)
+                        {
+                            continue;
+                        }
                         // Entries without a name are still added, with IsOk false. So result.IsOk
                         // becomes true whenever any item was found, even if none is usable.
                         if (node.ResName.Length > 0)
@@ -170,7 +176,7 @@ namespace Interface.TargetGet
                 string tmp_url = doc.DocumentNode.GetAttr("//a", "href", "");
                 if (tmp_url.Length > 0 && tmp_url.StartsWith("/"))
                 {
-                    req_url = "https://apkcombo.com/" + tmp_url;
+                    req_url = "https://apkcombo.com" + tmp_url;
                     response = web.Get(req_url);
                 }
 

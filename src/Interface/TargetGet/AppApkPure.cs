@@ -94,6 +94,10 @@ namespace Interface.TargetGet
                             FileSize = 0,
                             TargetUrl = web.ConvertUrl(item.GetAttr("//a", "href", ""), "https://apkpure.com/cn")
                         };
+                        if (only_samename && node.ResName != keyword)
+                        {
+                            continue;
+                        }
                         // Unlike the other source, unnamed entries are dropped, so result.IsOk
                         // means at least one named entry.
                         if (node.ResName.Length > 0)

@@ -71,17 +71,18 @@ namespace Interface.TargetGet
                         FileSize = node_first[0].GetAttributeValue("data-dt-filesize","0").ToInt64(),
                         TargetUrl =web.ConvertUrl(node_first[0].GetAttr("//a","href",""), "https://apkpure.com/cn")
                     };
-                    // The first hit is always added to the list, but it is only marked IsOk when a
-                    // name was found.
+                    // The first hit is added to the list (with only_samename, only when its name
+                    // equals the keyword), but it is only marked IsOk when a name was found.
                     if (first.ResName.Length > 0)
                     {
                         first.IsOk = true;
                     }
-                    rt.List.Add(first);
+                    if (!only_samename || first.ResName == keyword)
+                    {
+                        rt.List.Add(first);
+                    }
                 }
 
-                // This block ignores only_samename, so the exact-name path through GetRes returns
-                // the first listed item without comparing names.
                 var nodes = doc.DocumentNode.SelectNodes("//div[contains(@class,'app-list')]//li");
                 if (nodes != null && nodes.Count > 0)
                 {
@@ -126,6 +127,10 @@ namespace Interface.TargetGet
                             FileSize = 0,
                             TargetUrl = web.ConvertUrl(node.GetAttr("//a", "href", ""), "https://apkpure.com/cn"),
                         };
+                        if (only_samename && one.ResName != keyword)
+                        {
+                            continue;
+                        }
                         // Unlike the highlighted first hit, list items without a name are dropped
                         // and never added.
                         if (one.ResName.Length > 0)

@@ -113,7 +113,7 @@ namespace Interface.TargetGet
                                     pkgName = pkgname,
                                     ApkDownUrl = downurl,
                                     ResVer = verName,
-                                    NewFeature = GetItemValue("version_name", ref item),
+                                    NewFeature = "",
                                     IconUrl = GetItemValue("icon", ref item),
 
                                     FileSize = GetItemValue("apk_size", ref item).ToInt64(),

@@ -49,7 +49,19 @@ namespace Interface.TargetGet
             if (hr.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 ret.SiteOk = true;
-                var jo = Newtonsoft.Json.Linq.JObject.Parse(hr.Html);
+                // A body that is not a JSON object, such as the relay's "False", ends as an error.
+                JObject jo;
+                try
+                {
+                    jo = Newtonsoft.Json.Linq.JObject.Parse(hr.Html);
+                }
+                catch (Exception ex)
+                {
+                    ret.GetError = true;
+                    ret.IsOk = false;
+                    ret.StateMsg = ex.Message;
+                    return ret;
+                }
                 // The recursive path "..dataList" collects every dataList at any depth, so results
                 // nested in several cards are all scanned.
                 var list = jo.SelectTokens("..dataList").ToList();

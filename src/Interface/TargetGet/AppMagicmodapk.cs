@@ -63,18 +63,17 @@ namespace Interface.TargetGet
                     for (int i = 0; i < nodes.Count; i++)
                     {
                         var resname = nodes[i].GetAttributeValue("title", "");
-                        // Cuts a trailing bracket tag off the title, e.g. "Foo [MOD]" becomes "Foo
-                        // " with the space kept. A title that starts with "[" stays unchanged
+                        // Cuts a trailing bracket tag off the title, e.g. "Foo [MOD]" becomes "Foo"
+                        // without the space. A title that starts with "[" stays unchanged
                         // because i1 must be above 0.
                         int i1 = resname.IndexOf("[");
                         int i2 = resname.IndexOf("]");
                         if (i1 > 0 && i1 < i2)
                         {
-                            resname = resname.Substring(0, i1);
+                            resname = resname.Substring(0, i1).TrimEnd();
                         }
                         // The exact-name filter compares the trimmed title against the keyword
-                        // case-sensitively, so a leftover space or different casing drops the
-                        // item.
+                        // case-sensitively, so different casing drops the item.
                         if (only_samename)
                         {
                             if (resname != keyword)

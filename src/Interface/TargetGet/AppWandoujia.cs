@@ -45,8 +45,19 @@ namespace Interface.TargetGet
             if (html.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 rt.SiteOk = true;
-                // No try/catch is used here, so a response that is not JSON throws to the caller.
-                JObject json = JObject.Parse(html.Html);
+                // A response that is not JSON, such as a verification page, ends as an error.
+                JObject json;
+                try
+                {
+                    json = JObject.Parse(html.Html);
+                }
+                catch (Exception ex)
+                {
+                    rt.GetError = true;
+                    rt.IsOk = false;
+                    rt.StateMsg = ex.Message;
+                    return rt;
+                }
                 
                 var arr = json.GetJsonValue("r", new JArray());
                 if (arr != null && arr.Count > 0)
