@@ -158,7 +158,7 @@ namespace JallaNix.SearchEngine.Engines
                     }
                 }
                 Application.DoEvents();
-                RyFiles.WriteAllText(Application.StartupPath + "\\mbaidu.txt", httpresult.Html, Encoding.UTF8);
+                try { RyFiles.WriteAllText(Application.StartupPath + "\\mbaidu.txt", httpresult.Html, Encoding.UTF8); } catch { }
                 if (httpresult.StatusCode == HttpStatusCode.OK)
                 {
                     Result = GetHtml(httpresult.Html, URL);

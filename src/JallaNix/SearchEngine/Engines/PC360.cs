@@ -204,7 +204,7 @@ namespace JallaNix.SearchEngine.Engines
             Result.ResultCode = 200;
             Result.ResultCount = "";
 
-            RyFiles.WriteAllText(Application.StartupPath + "\\pc360.txt", htmldoc.DocumentNode.OuterHtml, Encoding.UTF8);
+            try { RyFiles.WriteAllText(Application.StartupPath + "\\pc360.txt", htmldoc.DocumentNode.OuterHtml, Encoding.UTF8); } catch { }
 
             // Result items are the li elements whose class contains res-list, inside the result
             // list under main.
