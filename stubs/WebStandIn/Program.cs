@@ -243,7 +243,8 @@ namespace WebStandIn
             {
                 sb.Append(key + ": " + response.Headers[key] + "\r\n");
             }
-            sb.Append("Connection: close\r\n\r\n");
+            // Mono keeps a connection through a proxy open unless Proxy-Connection says otherwise.
+            sb.Append("Connection: close\r\nProxy-Connection: close\r\n\r\n");
             WriteAscii(stream, sb.ToString());
             if (request.Method != "HEAD") stream.Write(response.Body, 0, response.Body.Length);
             stream.Flush();
