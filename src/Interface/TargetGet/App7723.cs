@@ -403,8 +403,7 @@ namespace Interface.TargetGet
             // 最终待加密字符串: C + str
             string finalStr = strBuilder.ToString() + str;
             // 计算 MD5 (小写)
-            string sign = MD5Encrypt(finalStr);
-            return sign;
+            return MD5Encrypt(finalStr);
         }
         /// <summary>
         /// MD5 加密（32位小写）

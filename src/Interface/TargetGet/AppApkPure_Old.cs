@@ -209,8 +209,7 @@ namespace Interface.TargetGet
 
                 // Spaces are removed before parsing, so a value such as "12 345" still becomes
                 // 12345.
-                long fileSize= doc.GetAttr("//body[@class='down-pos-bottom']", "data-dt-filesize","").Replace(" ","").ToInt64();
-                rt.FileSize = fileSize;
+                rt.FileSize = doc.GetAttr("//body[@class='down-pos-bottom']", "data-dt-filesize","").Replace(" ","").ToInt64();
 
                 rt.appId = appid;
                 rt.ResName = doc.GetAttr("//h1[@class='info-title']", "", "");
