@@ -91,17 +91,17 @@ namespace Interface.TargetGet
                         HtmlNode node = nodes[i];
                         // The package name is the last path segment of the link; trimming the
                         // trailing slash first stops "/x/com.a.b/" from yielding an empty segment.
-                        string roottag = node.GetAttr("//a", "href", "").TrimEnd('/');
-                        int n = roottag.LastIndexOf("/");
+                        string pkgname = node.GetAttr("//a", "href", "").TrimEnd('/');
+                        int n = pkgname.LastIndexOf("/");
                         // When no slash sits after position 0, there is no segment to take, so the
                         // package is left empty.
                         if (n > 0)
                         {
-                            roottag = roottag.Substring(n + 1);
+                            pkgname = pkgname.Substring(n + 1);
                         }
                         else
                         {
-                            roottag = "";
+                            pkgname = "";
                         }
                         // Lazy-loaded images keep the real address in data-src, and src is used
                         // only when data-src is absent.
@@ -116,8 +116,8 @@ namespace Interface.TargetGet
                             appId = "",
                             SiteOk = true,
                             ResName = node.GetAttr("//div[@class='r']//p[@class='p1']/text()","","").Trim(),
-                            pkgName = roottag,
-                            ApkDownUrl = "https://d.apkpure.com/b/APK/" + roottag + "?version=latest",
+                            pkgName = pkgname,
+                            ApkDownUrl = "https://d.apkpure.com/b/APK/" + pkgname + "?version=latest",
                             ResVer = "",
                             NewFeature = "",
                             authorName = node.GetAttr("//div[@class='r']//p[@class='p2']/text()", "", "").Trim(),
