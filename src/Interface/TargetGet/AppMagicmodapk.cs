@@ -83,8 +83,8 @@ namespace Interface.TargetGet
                         }
                         TargetRes v = new TargetRes();
                         var url = web.ConvertUrl(nodes[i].GetAttributeValue("href", ""), "https://inmodapk.com/").TrimEnd('/');
-                        var xxx = url.Split('/');
-                        if (xxx.Length > 1)
+                        var url_parts = url.Split('/');
+                        if (url_parts.Length > 1)
                         {
                             // The last two path segments are kept here, as GetAppId does. This
                             // value becomes the appid that GetResByPkgName joins after the site root.
