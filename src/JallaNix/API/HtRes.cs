@@ -849,9 +849,8 @@ namespace JallaNix.API
                 //这个不能放在不是我们的域名里面
                 if (!isHeZuo)
                 {
-                    long createTime = res.CreateTime;
                     // Any non-empty download URL passes this test, whatever its creation time.
-                    if (createTime >= DateTime.Now.AddDays(-20).ToInt64()|| downurl.Length>0)
+                    if (res.CreateTime >= DateTime.Now.AddDays(-20).ToInt64()|| downurl.Length>0)
                     {
                         // App store links are judged only by a 404 on the page. The method returns
                         // here in every case.
@@ -1374,8 +1373,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.ResResult re = GetPhpRes(site, Search_text, SearchMode, typelist);
-            return re;
+            return GetPhpRes(site, Search_text, SearchMode, typelist);
         }
 
 
@@ -1395,8 +1393,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.ResResult re = GetPhpRes(site, "", 4);
-            return re;
+            return GetPhpRes(site, "", 4);
         }
 
         //获取文章更新统计
@@ -1739,8 +1736,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.ResResult re = GetDownHitsRes(site, pagesize, downCount, downtype);
-            return re;
+            return GetDownHitsRes(site, pagesize, downCount, downtype);
 
 
         }
@@ -1929,8 +1925,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.CatResult re = GetPhpResCats(site, CatId, 2);
-            return re;
+            return GetPhpResCats(site, CatId, 2);
         }
 
         /// <summary>
@@ -1994,8 +1989,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.CatResult re = GetPhpResCats(site, CatId, -1);
-            return re;
+            return GetPhpResCats(site, CatId, -1);
         }
 
         //获取类目
@@ -2003,8 +1997,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.CatResult re = GetPhpResCats(site, CatId, 2);
-            return re;
+            return GetPhpResCats(site, CatId, 2);
         }
 
         /// <summary>
@@ -2016,8 +2009,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.RemoteUrlResResult re = GetRemoteUrlRes(site, starttime, endtime);
-            return re;
+            return GetRemoteUrlRes(site, starttime, endtime);
         }
         public JallaNix.TypeInfos.RemoteUrlResResult GetRemoteUrlRes(int did, long starttime = 0, long endtime = 0)
         {
@@ -2239,9 +2231,7 @@ namespace JallaNix.API
         /// </summary>
         private string GetStr(string id, JToken item)
         {
-            string type_str = "";
-            type_str = item[id]?.ToString() ?? "";
-            return type_str;
+            return item[id]?.ToString() ?? "";
         }
 
     }
