@@ -899,23 +899,23 @@ namespace JallaNix.API
                         // second.
                         do
                         {
-                            string no_i;
+                            string finalUrl;
                             if (nowTry > 0)
                             {
                                 System.Threading.Thread.Sleep(1000);
                             }
                             nowTry++;
-                            downsize = WebGet.GetFileSize(downurl, downurl.IndexOfEx(".soldavel.com") >= 0 || downurl.IndexOfEx(".pelnedex.com") >= 0 || downurl.IndexOfEx(".fenlebex.com") >= 0 ? homeUrl : "https://www.baidu.com", out no_i);
+                            downsize = WebGet.GetFileSize(downurl, downurl.IndexOfEx(".soldavel.com") >= 0 || downurl.IndexOfEx(".pelnedex.com") >= 0 || downurl.IndexOfEx(".fenlebex.com") >= 0 ? homeUrl : "https://www.baidu.com", out finalUrl);
                             // -1 is the not-found value. https URLs get one more attempt over http
                             // on each try.
                             if (downsize == -1 && downurl.IndexOfEx("https") == 0)//404可能是不支持https才导致的,去掉判断
                             {
-                                downsize = WebGet.GetFileSize(downurl.Replace("https://", "http://"), homeUrl, out no_i);
+                                downsize = WebGet.GetFileSize(downurl.Replace("https://", "http://"), homeUrl, out finalUrl);
                             }
                             //如果返回外站地址，而且大小小于10M，则可以跳过
-                            if (no_i.IndexOfEx("http") >= 0 && downsize < 10485760)
+                            if (finalUrl.IndexOfEx("http") >= 0 && downsize < 10485760)
                             {
-                                if (no_i.IndexOfEx(".soldavel.com") < 0 && no_i.IndexOfEx(".pelnedex.com") < 0 && no_i.IndexOfEx(".miledex.cn") < 0 && no_i.IndexOfEx(".fenlebex.com") < 0)
+                                if (finalUrl.IndexOfEx(".soldavel.com") < 0 && finalUrl.IndexOfEx(".pelnedex.com") < 0 && finalUrl.IndexOfEx(".miledex.cn") < 0 && finalUrl.IndexOfEx(".fenlebex.com") < 0)
                                 {
                                     isUsetUrl = true;//外站地址，不是己方域名，就可以跳过检查
                                     break;
