@@ -553,7 +553,7 @@ namespace JallaNix.API
                 JArray arr2 = new JArray();
                 // The site URL with "www" replaced by "*" and the scheme removed is used as a
                 // wildcard pattern. A link that does not match it counts as external.
-                string m87G = DidAPI.GetSiteUrl(Did).Replace("www", "*").Replace("http://", "").Replace("https://", "");
+                string sitePattern = DidAPI.GetSiteUrl(Did).Replace("www", "*").Replace("http://", "").Replace("https://", "");
                 for (int i = 0; i < a_nodes.Count; i++)
                 {
                     string rel = a_nodes[i].GetAttributeValue("rel", "").Trim();
@@ -569,7 +569,7 @@ namespace JallaNix.API
                     // orders count as missing.
                     if (rel != "nofollow" && rel != "external nofollow")
                     {
-                        if (!href.IsMatchStr(m87G))
+                        if (!href.IsMatchStr(sitePattern))
                         {
                             arr.Add(new JObject { { "errType", "a" }, { "errType2", "uri" }, { "uri", href }, { "msg", "外站未加nofollow" } });
                         }
