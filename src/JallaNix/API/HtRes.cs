@@ -553,7 +553,7 @@ namespace JallaNix.API
                 JArray arr2 = new JArray();
                 // The site URL with "www" replaced by "*" and the scheme removed is used as a
                 // wildcard pattern. A link that does not match it counts as external.
-                string m87G = DidAPI.GetSiteUrl(Did).Replace("www", "*").Replace("http://", "").Replace("https://", "");
+                string sitePattern = DidAPI.GetSiteUrl(Did).Replace("www", "*").Replace("http://", "").Replace("https://", "");
                 for (int i = 0; i < a_nodes.Count; i++)
                 {
                     string rel = a_nodes[i].GetAttributeValue("rel", "").Trim();
@@ -569,7 +569,7 @@ namespace JallaNix.API
                     // orders count as missing.
                     if (rel != "nofollow" && rel != "external nofollow")
                     {
-                        if (!href.IsMatchStr(m87G))
+                        if (!href.IsMatchStr(sitePattern))
                         {
                             arr.Add(new JObject { { "errType", "a" }, { "errType2", "uri" }, { "uri", href }, { "msg", "外站未加nofollow" } });
                         }
@@ -849,9 +849,8 @@ namespace JallaNix.API
                 //这个不能放在不是我们的域名里面
                 if (!isHeZuo)
                 {
-                    long createTime = res.CreateTime;
                     // Any non-empty download URL passes this test, whatever its creation time.
-                    if (createTime >= DateTime.Now.AddDays(-20).ToInt64()|| downurl.Length>0)
+                    if (res.CreateTime >= DateTime.Now.AddDays(-20).ToInt64()|| downurl.Length>0)
                     {
                         // App store links are judged only by a 404 on the page. The method returns
                         // here in every case.
@@ -900,23 +899,23 @@ namespace JallaNix.API
                         // second.
                         do
                         {
-                            string no_i;
+                            string finalUrl;
                             if (nowTry > 0)
                             {
                                 System.Threading.Thread.Sleep(1000);
                             }
                             nowTry++;
-                            downsize = WebGet.GetFileSize(downurl, downurl.IndexOfEx(".soldavel.com") >= 0 || downurl.IndexOfEx(".pelnedex.com") >= 0 || downurl.IndexOfEx(".fenlebex.com") >= 0 ? homeUrl : "https://www.baidu.com", out no_i);
+                            downsize = WebGet.GetFileSize(downurl, downurl.IndexOfEx(".soldavel.com") >= 0 || downurl.IndexOfEx(".pelnedex.com") >= 0 || downurl.IndexOfEx(".fenlebex.com") >= 0 ? homeUrl : "https://www.baidu.com", out finalUrl);
                             // -1 is the not-found value. https URLs get one more attempt over http
                             // on each try.
                             if (downsize == -1 && downurl.IndexOfEx("https") == 0)//404可能是不支持https才导致的,去掉判断
                             {
-                                downsize = WebGet.GetFileSize(downurl.Replace("https://", "http://"), homeUrl, out no_i);
+                                downsize = WebGet.GetFileSize(downurl.Replace("https://", "http://"), homeUrl, out finalUrl);
                             }
                             //如果返回外站地址，而且大小小于10M，则可以跳过
-                            if (no_i.IndexOfEx("http") >= 0 && downsize < 10485760)
+                            if (finalUrl.IndexOfEx("http") >= 0 && downsize < 10485760)
                             {
-                                if (no_i.IndexOfEx(".soldavel.com") < 0 && no_i.IndexOfEx(".pelnedex.com") < 0 && no_i.IndexOfEx(".miledex.cn") < 0 && no_i.IndexOfEx(".fenlebex.com") < 0)
+                                if (finalUrl.IndexOfEx(".soldavel.com") < 0 && finalUrl.IndexOfEx(".pelnedex.com") < 0 && finalUrl.IndexOfEx(".miledex.cn") < 0 && finalUrl.IndexOfEx(".fenlebex.com") < 0)
                                 {
                                     isUsetUrl = true;//外站地址，不是己方域名，就可以跳过检查
                                     break;
@@ -1374,8 +1373,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.ResResult re = GetPhpRes(site, Search_text, SearchMode, typelist);
-            return re;
+            return GetPhpRes(site, Search_text, SearchMode, typelist);
         }
 
 
@@ -1395,8 +1393,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.ResResult re = GetPhpRes(site, "", 4);
-            return re;
+            return GetPhpRes(site, "", 4);
         }
 
         //获取文章更新统计
@@ -1739,8 +1736,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.ResResult re = GetDownHitsRes(site, pagesize, downCount, downtype);
-            return re;
+            return GetDownHitsRes(site, pagesize, downCount, downtype);
 
 
         }
@@ -1929,8 +1925,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.CatResult re = GetPhpResCats(site, CatId, 2);
-            return re;
+            return GetPhpResCats(site, CatId, 2);
         }
 
         /// <summary>
@@ -1994,8 +1989,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.CatResult re = GetPhpResCats(site, CatId, -1);
-            return re;
+            return GetPhpResCats(site, CatId, -1);
         }
 
         //获取类目
@@ -2003,8 +1997,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.CatResult re = GetPhpResCats(site, CatId, 2);
-            return re;
+            return GetPhpResCats(site, CatId, 2);
         }
 
         /// <summary>
@@ -2016,8 +2009,7 @@ namespace JallaNix.API
         {
             string site = DidAPI.GetSiteApi(did);
 
-            JallaNix.TypeInfos.RemoteUrlResResult re = GetRemoteUrlRes(site, starttime, endtime);
-            return re;
+            return GetRemoteUrlRes(site, starttime, endtime);
         }
         public JallaNix.TypeInfos.RemoteUrlResResult GetRemoteUrlRes(int did, long starttime = 0, long endtime = 0)
         {
@@ -2239,9 +2231,7 @@ namespace JallaNix.API
         /// </summary>
         private string GetStr(string id, JToken item)
         {
-            string type_str = "";
-            type_str = item[id]?.ToString() ?? "";
-            return type_str;
+            return item[id]?.ToString() ?? "";
         }
 
     }
