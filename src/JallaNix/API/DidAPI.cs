@@ -286,8 +286,7 @@ namespace JallaNix.API
             // Undefined dids give an empty string here instead of reaching the switch.
             if (!Enum.IsDefined(typeof(DidEnum), did))
                 return "";
-            DidEnum Tmp_Did = (DidEnum)did;
-            return GetSiteUrl(Tmp_Did, useLocal);
+            return GetSiteUrl((DidEnum)did, useLocal);
         }
 
         /// <summary>
@@ -300,8 +299,7 @@ namespace JallaNix.API
         {
             if (!Enum.IsDefined(typeof(DidEnum), did))
                 return "";
-            DidEnum Tmp_Did = (DidEnum)did;
-            return GetSiteApi(Tmp_Did, useLocal);
+            return GetSiteApi((DidEnum)did, useLocal);
         }
 
 
