@@ -112,7 +112,7 @@ namespace JallaNix.API
         /// <summary>
         /// Code=1或200就是OK了
         /// </summary>
-        public bool IsOK { get { return Code == 1 || Code == 200; } }
+        public bool IsOK { get { return Code == 1 || Code == Json_CodeResult.Success; } }
         /// <summary>
         /// 直接使用字符串从返回的Json中取得own字段的内容，没有则返回defValue
         /// </summary>

@@ -184,7 +184,7 @@ namespace JallaNix.API
 			Json j = new Json(r);
 			// Success requires code 200 in the JSON reply. An empty reply means no manager
 			// answered within the 1000 ms timeout.
-			if (j.GetJsonValue("code", 0) == 200)
+			if (j.GetJsonValue("code", 0) == Json_CodeResult.Success)
 			{
 				return true;
 			}
