@@ -49,13 +49,13 @@ namespace JallaNix.API
 					{
 						if (soft != null)
 						{
-							var mainForm = soft.GetValue("mainhwnd", 0);
-							if (mainForm != null)
+							var mainHwnd = soft.GetValue("mainhwnd", 0);
+							if (mainHwnd != null)
 							{
 								// A second instance asks the first one to show its window: 17189
 								// with wParam 100 and lParam 100 triggers the show action in
 								// PluginExe. This method then returns false.
-								SendMessage(new IntPtr(Convert.ToInt64(mainForm)), 17189, 100, 100);
+								SendMessage(new IntPtr(Convert.ToInt64(mainHwnd)), 17189, 100, 100);
 							}
 							soft.Close();
 						}
