@@ -86,8 +86,8 @@ namespace JallaNix.API
 			// 100 marks it as a plugin command, and LParam selects the action.
 			if (m.Msg == 17189)
 			{
-				Int32 l = m.WParam.ToInt32();
-				if (l == 100)
+				Int32 wParam = m.WParam.ToInt32();
+				if (wParam == 100)
 				{
 					switch (m.LParam.ToInt32())
 					{
