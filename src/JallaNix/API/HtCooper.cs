@@ -219,14 +219,14 @@ namespace JallaNix.API
 			}
 			return url;
 		}
-		CooperResult CooperList(String site,string search_type, String name)
+		CooperResult CooperList(String site,string search_type, String keyword)
 		{
 			CooperResult cr = new CooperResult();
 			if (site.Length > 0)
 			{
 				// Only page 1 is requested, so the list holds at most what the server returns on
 				// its first page.
-				String postdata = "page=1&search_name="+ search_type + "&keyword=" + Static_Config.web.UrlEncode(name,System.Text.Encoding.UTF8);
+				String postdata = "page=1&search_name="+ search_type + "&keyword=" + Static_Config.web.UrlEncode(keyword,System.Text.Encoding.UTF8);
 				HttpResult r = Static_Config.web.Post(site.Trim('/') + "/index.php?m=content&c=content_api&a=CooperList", postdata);
 				Json_KY jk = new Json_KY(r.Html);
 				if (jk.IsOK)
