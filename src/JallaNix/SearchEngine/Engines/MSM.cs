@@ -58,9 +58,9 @@ namespace JallaNix.SearchEngine.Engines
         {
             // Busy-wait until the deadline, polling OnCancel and pumping the UI message loop; a
             // cancel returns early.
-            var StartTime = DateTime.Now.AddMilliseconds(Milliseconds);
+            var dtStop = DateTime.Now.AddMilliseconds(Milliseconds);
 
-            while (StartTime > DateTime.Now)
+            while (dtStop > DateTime.Now)
             {
                 bool Cancel = false;
                 OnCancel?.Invoke(this, out Cancel);
