@@ -170,7 +170,7 @@ namespace JallaNix.SearchEngine.Engines
                                 ClickUrl = ryCommon.JsonExt.GetJsonValue(ja[i], "url", ""),
                             });
                         }
-                        rs.ResultCode = 200;
+                        rs.ResultCode = JallaNix.Common.StateCode.OK;
                         break;
                     }
                     catch (Exception err)
@@ -252,7 +252,7 @@ namespace JallaNix.SearchEngine.Engines
                     rs = GetHtml(hr.Html, UrlString);
                     // GetHtml returns -1000 for the verification page, and that counts as a failed
                     // try.
-                    if(rs.ResultCode==-1000)
+                    if(rs.ResultCode==JallaNix.Common.StateCode.SafeVerify)
                     {
                         Try++;
                         continue;
@@ -284,12 +284,12 @@ namespace JallaNix.SearchEngine.Engines
             {
                 if (ls[0].InnerText == "百度安全验证")
                 {
-                    rs.ResultCode = -1000;
+                    rs.ResultCode = JallaNix.Common.StateCode.SafeVerify;
                     OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : $"({referUrl})") + "百度安全验证,获取失败");
                     return rs;
                 }
             }
-            rs.ResultCode = 200;
+            rs.ResultCode = JallaNix.Common.StateCode.OK;
             ls = doc.DocumentNode.SelectNodes("//div[contains(@class,'nums')]//span[@class='nums_text']");
             if (ls != null)
             {

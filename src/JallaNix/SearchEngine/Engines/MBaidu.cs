@@ -164,7 +164,7 @@ namespace JallaNix.SearchEngine.Engines
                     Result = GetHtml(httpresult.Html, URL);
                     // -1000 covers both the access-error page and the security-verification page.
                     // Each one uses up a retry.
-                    if (Result.ResultCode == -1000)
+                    if (Result.ResultCode == StateCode.SafeVerify)
                     {
                         times++;
                         continue;
@@ -201,7 +201,7 @@ namespace JallaNix.SearchEngine.Engines
             // The access-error page is found by a text match before any parsing.
             if (html.IndexOfEx(@"<div id=""intitle"">您的访问出错了</div>") >= 0)
             {
-                Result.ResultCode = -1000;
+                Result.ResultCode = StateCode.SafeVerify;
                 OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : "(" + referUrl + ")") + "您的访问出错了.");
                 return Result;
             }
@@ -216,12 +216,12 @@ namespace JallaNix.SearchEngine.Engines
                 // the error page.
                 if (nodestitle[0].InnerText == "百度安全验证")
                 {
-                    Result.ResultCode = -1000;
+                    Result.ResultCode = StateCode.SafeVerify;
                     OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : "(" + referUrl + ")") + "百度安全验证,获取失败");
                     return Result;
                 }
             }
-            Result.ResultCode = 200;
+            Result.ResultCode = StateCode.OK;
             Result.ResultCount = "";
 
             // The trailing space in 'c-result ' matches only class lists where c-result is

@@ -153,7 +153,7 @@ namespace JallaNix.SearchEngine.Engines
                 {
                     Result = GetHtml(httpresult.Html, URL);
                     // -1000 is the error-page marker from GetHtml. It uses up one retry.
-                    if (Result.ResultCode == -1000)
+                    if (Result.ResultCode == StateCode.SafeVerify)
                     {
                         times++;
                         continue;
@@ -189,7 +189,7 @@ namespace JallaNix.SearchEngine.Engines
             // The error page is found by a text match before parsing and gives no entries.
             if (html.IndexOfEx(@"<div id=""intitle"">您的访问出错了</div>") >= 0)
             {
-                Result.ResultCode = -1000;
+                Result.ResultCode = StateCode.SafeVerify;
                 OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : "(" + referUrl + ")") + "您的访问出错了.");
                 return Result;
             }
@@ -197,7 +197,7 @@ namespace JallaNix.SearchEngine.Engines
             var htmldoc = new HtmlDocument();
             htmldoc.LoadHtml(html);
 
-            Result.ResultCode = 200;
+            Result.ResultCode = StateCode.OK;
             Result.ResultCount = "";
 
             var nodes = htmldoc.DocumentNode.SelectNodes(@"//div[@class='results']//div[starts-with(@class,'vrResult')]");

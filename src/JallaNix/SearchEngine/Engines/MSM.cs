@@ -151,7 +151,7 @@ namespace JallaNix.SearchEngine.Engines
                 {
                     Result = GetHtml(httpresult.Html, URL);
                     // -1000 is the error-page marker. It counts toward the retry limit.
-                    if (Result.ResultCode == -1000)
+                    if (Result.ResultCode == StateCode.SafeVerify)
                     {
                         times++;
                         continue;
@@ -187,14 +187,14 @@ namespace JallaNix.SearchEngine.Engines
             // The error page is detected by a text search and parsed no further.
             if (html.IndexOfEx(@"<div id=""intitle"">您的访问出错了</div>") >= 0)
             {
-                Result.ResultCode = -1000;
+                Result.ResultCode = StateCode.SafeVerify;
                 OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : "(" + referUrl + ")") + "您的访问出错了.");
                 return Result;
             }
 
             var htmldoc = new HtmlDocument();
             htmldoc.LoadHtml(html);
-            Result.ResultCode = 200;
+            Result.ResultCode = StateCode.OK;
             Result.ResultCount = "";
 
             // Result blocks are the divs whose id starts with "sc" inside results.

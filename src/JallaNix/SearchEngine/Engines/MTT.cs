@@ -160,7 +160,7 @@ namespace JallaNix.SearchEngine.Engines
                     Result = GetHtml(httpresult.Html, URL);
                     // -1000 marks the access-error page found by GetHtml. It counts as a failed
                     // attempt and goes through the same retry limit.
-                    if (Result.ResultCode == -1000)
+                    if (Result.ResultCode == StateCode.SafeVerify)
                     {
                         times++;
                         continue;
@@ -198,14 +198,14 @@ namespace JallaNix.SearchEngine.Engines
             // results are taken from it.
             if (html.IndexOfEx(@"<div id=""intitle"">您的访问出错了</div>") >= 0)
             {
-                Result.ResultCode = -1000;
+                Result.ResultCode = StateCode.SafeVerify;
                 OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : "(" + referUrl + ")") + "您的访问出错了.");
                 return Result;
             }
 
             var htmldoc = new HtmlDocument();
             htmldoc.LoadHtml(html);
-            Result.ResultCode = 200;
+            Result.ResultCode = StateCode.OK;
             Result.ResultCount = "";
 
             // Each match is a result block. The title comes from its word-line div, and the link

@@ -157,7 +157,7 @@ namespace JallaNix.SearchEngine.Engines
                     Result = GetHtml(httpresult.Html, URL);
                     // -1000 means GetHtml found the access-error page. It counts as an attempt and
                     // goes through the retry limit.
-                    if (Result.ResultCode == -1000)
+                    if (Result.ResultCode == StateCode.SafeVerify)
                     {
                         times++;
                         continue;
@@ -194,14 +194,14 @@ namespace JallaNix.SearchEngine.Engines
             // The error page is detected by a text search, and nothing is parsed from it.
             if (html.IndexOfEx(@"<div id=""intitle"">您的访问出错了</div>") >= 0)
             {
-                Result.ResultCode = -1000;
+                Result.ResultCode = StateCode.SafeVerify;
                 OnLogChange?.Invoke(this, (referUrl.Length == 0 ? "" : "(" + referUrl + ")") + "您的访问出错了.");
                 return Result;
             }
 
             var htmldoc = new HtmlDocument();
             htmldoc.LoadHtml(html);
-            Result.ResultCode = 200;
+            Result.ResultCode = StateCode.OK;
             Result.ResultCount = "";
 
             try { RyFiles.WriteAllText(Application.StartupPath + "\\pc360.txt", htmldoc.DocumentNode.OuterHtml, Encoding.UTF8); } catch { }
