@@ -547,7 +547,7 @@ namespace ryCommon
                 if (json == null)
                 {
                     // With no parsed reply, Code is -1000, so IsOK is false.
-                    return -1000;
+                    return Json_CodeResult.Error_Json;
                 }
                 return json.GetJsonValue("code").ToInt();
             }
@@ -558,7 +558,7 @@ namespace ryCommon
             get
             {
                 // Both 200 and 1 count as success.
-                return Code == 200 || Code == 1;
+                return Code == Json_CodeResult.Success || Code == 1;
             }
         }
 
