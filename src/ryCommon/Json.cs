@@ -64,13 +64,11 @@ namespace ryCommon
             // Empty postdata sends a GET, anything else a POST; both load the returned Html.
             if (postdata.Length == 0)
             {
-                var XX = JallaNix.API.Static_Config.web.Get(url);
-                LoadJson(XX.Html);
+                LoadJson(JallaNix.API.Static_Config.web.Get(url).Html);
             }
             else
             {
-                var XX = JallaNix.API.Static_Config.web.Post(url, postdata);
-                LoadJson(XX.Html);
+                LoadJson(JallaNix.API.Static_Config.web.Post(url, postdata).Html);
             }
         }
 
@@ -529,14 +527,12 @@ namespace ryCommon
         public Json_KY(string url, string postdata)
         {
 
-            var XX = JallaNix.API.Static_Config.web.Post(url, postdata);
-            LoadJson(XX.Html);
+            LoadJson(JallaNix.API.Static_Config.web.Post(url, postdata).Html);
         }
         public Json_KY(string url, string postdata,string Cookie)
         {
 
-            var XX = JallaNix.API.Static_Config.web.Post(url, postdata, Cookie);
-            LoadJson(XX.Html);
+            LoadJson(JallaNix.API.Static_Config.web.Post(url, postdata, Cookie).Html);
         }
 
         #region 状态码

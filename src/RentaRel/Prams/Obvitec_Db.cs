@@ -26,8 +26,7 @@ namespace RentaRel.Prams
         public static ryCommonDb.IDbInterface CreateDataProvider(ryCommonDb.DataProvider.DataProviderType dataProviderType)
         {
             ryCommonDb.IDbInterface db;
-            ryCommonDb.DataProvider.DataProviderType _DataProviderType = dataProviderType;
-            switch (_DataProviderType)
+            switch (dataProviderType)
             {
                 case ryCommonDb.DataProvider.DataProviderType.SQLite:
                     db = new ryCommonDb.SQLiteDataProvider();

@@ -151,8 +151,7 @@ namespace JallaNix.SearchEngine.Engines
                 {
                     try
                     {
-                        var html = hr.Html;
-                        var jo = JObject.Parse(html);
+                        var jo = JObject.Parse(hr.Html);
                         var feed = ryCommon.JsonExt.GetJsonValue(jo, "feed", new JObject());
                         // The count stays a string, and "0" is used when feed.all is absent.
                         rs.ResultCount = ryCommon.JsonExt.GetJsonValue(feed, "all", "0");
