@@ -64,13 +64,11 @@ namespace ryCommon
             // Empty postdata sends a GET, anything else a POST; both load the returned Html.
             if (postdata.Length == 0)
             {
-                var XX = JallaNix.API.Static_Config.web.Get(url);
-                LoadJson(XX.Html);
+                LoadJson(JallaNix.API.Static_Config.web.Get(url).Html);
             }
             else
             {
-                var XX = JallaNix.API.Static_Config.web.Post(url, postdata);
-                LoadJson(XX.Html);
+                LoadJson(JallaNix.API.Static_Config.web.Post(url, postdata).Html);
             }
         }
 
@@ -529,14 +527,12 @@ namespace ryCommon
         public Json_KY(string url, string postdata)
         {
 
-            var XX = JallaNix.API.Static_Config.web.Post(url, postdata);
-            LoadJson(XX.Html);
+            LoadJson(JallaNix.API.Static_Config.web.Post(url, postdata).Html);
         }
         public Json_KY(string url, string postdata,string Cookie)
         {
 
-            var XX = JallaNix.API.Static_Config.web.Post(url, postdata, Cookie);
-            LoadJson(XX.Html);
+            LoadJson(JallaNix.API.Static_Config.web.Post(url, postdata, Cookie).Html);
         }
 
         #region 状态码
@@ -547,7 +543,7 @@ namespace ryCommon
                 if (json == null)
                 {
                     // With no parsed reply, Code is -1000, so IsOK is false.
-                    return -1000;
+                    return Json_CodeResult.Error_Json;
                 }
                 return json.GetJsonValue("code").ToInt();
             }
@@ -558,7 +554,7 @@ namespace ryCommon
             get
             {
                 // Both 200 and 1 count as success.
-                return Code == 200 || Code == 1;
+                return Code == Json_CodeResult.Success || Code == 1;
             }
         }
 
